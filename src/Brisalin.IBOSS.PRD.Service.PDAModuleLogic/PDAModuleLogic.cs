@@ -2,10 +2,9 @@ using System;
 using System.Globalization;
 using System.Data;
 using Brisalin.IBOSS.PRD.Basics.DataAccess;
-using Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
+using static Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Brisalin.IBOSS.PRD.Service.DataModels;
-using Oracle.DataAccess.Types;
 using Brisalin.IBOSS.PRD.Service.DKIBOSSPRDLogic;
 using Newtonsoft.Json.Linq;
 

@@ -3,7 +3,6 @@ using Brisalin.IBOSS.PRD.Basics.DataAccess;
 using Brisalin.IBOSS.PRD.Service.CommonModuleLogic;
 using Brisalin.IBOSS.PRD.Service.DataModels;
 using System.Data;
-using Brisalin.IBOSS.PRD.Service.BaseResources;
 using Oracle.DataAccess.Client;
 
 namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic

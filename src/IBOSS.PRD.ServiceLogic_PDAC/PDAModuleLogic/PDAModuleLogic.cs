@@ -6,9 +6,6 @@ using System.Text;
 using Oracle.DataAccess.Client;
 
 using DataAccess = Brisalin.IBOSS.PRD.Basics.DataAccess;
-using LogicCommon = Brisalin.IBOSS.PRD.Service.LogicCommon;
-using PSR = Brisalin.IBOSS.PRD.Service.Repository;
-using DBCommand = Brisalin.IBOSS.PRD.Service.DBCommand;
 using DataManager = Brisalin.IBOSS.PRD.Basics.DataAccess.DataManager;
 using ServiceLogicDataModels = Brisalin.IBOSS.PRD.Service.DataModels;
 using Brisalin.IBOSS.PRD.Basics.BaseResources;

@@ -4,15 +4,13 @@ using System.Data;
 using Brisalin.IBOSS.PRD.Basics.DataAccess;
 using Brisalin.IBOSS.PRD.Service.DataModels;
 using Oracle.DataAccess.Client;
-using Brisalin.IBOSS.PRD.Common.Library.Resources;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Brisalin.IBOSS.PRD.WCF.DataModels.HRModule;
 using Brisalin.IBOSS.PRD.Basics.DataAccess.Oracle;
-using Brisalin.IBOSS.PRD.Common.Library;
 
 namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 {
-    public class PDAModuleLogic
+    public partial class PDAModuleLogic
     {
         /// <summary>
         /// 通过用户id判断访问权限

@@ -9,7 +9,7 @@ using Brisalin.IBOSS.PRD.Basics.BaseResources;
 
 namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 {
-    public class PDAModuleLogic
+    public partial class PDAModuleLogic
     {
         #region 窑次出窑工序完成量、良品率统计表
 

@@ -6,7 +6,6 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
     using System.Text;
     using Brisalin.IBOSS.PRD.Basics.BaseResources;
     using Brisalin.IBOSS.PRD.Basics.DataAccess;
-    using Brisalin.IBOSS.PRD.Service.CommonModuleLogic;
     using Brisalin.IBOSS.PRD.Service.DataModels;
     using Brisalin.IBOSS.PRD.WCF.DataModels.PMModule;
     using Oracle.DataAccess.Client;
@@ -14,7 +13,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
     /// <summary>
     /// The PDAModuleLogic.
     /// </summary>
-    public class PDAModuleLogic
+    public partial class PDAModuleLogic
     {
         /// <summary>
         /// The GetDictionaryData.

@@ -18,7 +18,7 @@ using Constant = Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
 
 namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 {
-    public class PDAModuleLogic
+    public partial class PDAModuleLogic
     {
 
         #region 登录

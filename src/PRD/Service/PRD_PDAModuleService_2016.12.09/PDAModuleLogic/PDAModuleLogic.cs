@@ -4,19 +4,6 @@ using System.Linq;
 using Brisalin.IBOSS.PRD.Basics.DataAccess;
 using Brisalin.IBOSS.PRD.Basics.BaseResources;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
-using Brisalin.IBOSS.PRD.WCF.BasicInfo.BasicInfoDAO;
-using Brisalin.IBOSS.PRD.WCF.CommonModuleLogic;
-using Brisalin.IBOSS.PRD.WCF.SecondaryPackageModuleLogic.SecondaryPackageDAO;
-using Brisalin.IBOSS.PRD.WCF.Common;
-using Brisalin.IBOSS.PRD.WCF.DAO;
-using Brisalin.IBOSS.PRD.WCF.PurchaseStorageModuleLogic.BasicInformation.BaseInformationDAO;
-using Brisalin.IBOSS.PRD.Service.BaseModule;
-using Brisalin.IBOSS.PRD.Service.Common;
-using Brisalin.IBOSS.PRD.Service.PurchaseStorageModuleLogic.MaterialsStorageGoodsModuleLogic;
-using Brisalin.IBOSS.PRD.WCF.PurchaseStorageModuleLogic.MaterialsStorageGoodsModuleLogic.MaterialsStorageGoodsDAO;
-using Brisalin.IBOSS.PRD.Service.SPCModule;
-using Brisalin.IBOSS.PRD.WCF.CommonModuleLogic.ClsSPC;
-using Brisalin.IBOSS.PRD.WCF.SPCModuleLogic.SPCConfigDAO;
 using Brisalin.IBOSS.PRD.Service.DataModels;
 
 

@@ -1,19 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Brisalin.IBOSS.PRD.Basics.BaseLogic;
 using Brisalin.IBOSS.PRD.Basics.BaseResources;
-using Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
-using Brisalin.IBOSS.PRD.Basics.BaseResources.CustomException;
+using static Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
 using Brisalin.IBOSS.PRD.Basics.DataAccess;
 using Brisalin.IBOSS.PRD.Basics.Library;
 using Brisalin.IBOSS.PRD.Service.DataModels;
-using Brisalin.IBOSS.PRD.Service.DataModels.GroutingModel;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Oracle.DataAccess.Client;
 namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 {
-    public class PDAModuleLogic
+    public partial class PDAModuleLogic
     {
         /// <summary>
         /// 创建参数（null 按 DBNull 处理）

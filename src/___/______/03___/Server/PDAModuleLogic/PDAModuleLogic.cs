@@ -3,11 +3,9 @@ using System.Linq;
 using System.Data;
 using Oracle.DataAccess.Client;
 using Brisalin.IBOSS.PRD.Basics.DataAccess;
-using Brisalin.IBOSS.PRD.Basics.Util;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Brisalin.IBOSS.PRD.Service.DataModels;
-using Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
-using Brisalin.IBOSS.PRD.DKIBOSSPRDLogic;
+using static Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
 
 namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 {

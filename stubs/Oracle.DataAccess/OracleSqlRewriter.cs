@@ -1,0 +1,209 @@
+// Part of the stand-in for ODP.NET (Oracle.DataAccess.Client), which cannot be had here: turns the
+// Oracle SQL that PostgreSQL cannot read into its form (stubs/oracle-db/compat.sql does the rest on
+// the server) and binds Oracle's :name parameters by name as PostgreSQL's positional $n ones.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Text;
+using System.Text.RegularExpressions;
+using Npgsql;
+using NpgsqlTypes;
+
+namespace Oracle.DataAccess.Client
+{
+    internal static class OracleSqlRewriter
+    {
+        private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
+
+        /// <summary>
+        /// Oracle 专有写法改为 PostgreSQL 写法
+        /// </summary>
+        internal static string Rewrite(string sql)
+        {
+            sql = Regex.Replace(sql, @"\b(\w+)\.NEXTVAL\b", "nextval('$1')", Options);
+            sql = Regex.Replace(sql, @"\bSYSDATE\b(?!\s*\()", "sysdate()", Options);
+            sql = Regex.Replace(sql, @"\bGROUPING_ID\s*\(", "GROUPING(", Options);
+            sql = Regex.Replace(sql, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", Options);
+            sql = Regex.Replace(sql, @"^\s*(BEGIN\b.*\bEND);\s*$", "DO $$$$ $1 $$$$", Options);
+            sql = Regex.Replace(sql, @"\s+AND\s+ROWNUM\s*=\s*1\s*\)", " LIMIT 1)", Options);
+            return AliasFromSubqueries(sql);
+        }
+
+        /// <summary>
+        /// 无别名的 FROM 子查询加别名（PostgreSQL 15 要求）
+        /// </summary>
+        private static string AliasFromSubqueries(string sql)
+        {
+            MatchCollection froms = Regex.Matches(sql, @"\bFROM\s*\(", Options);
+            for (int m = froms.Count - 1; m >= 0; m--)
+            {
+                int depth = 0;
+                for (int i = froms[m].Index + froms[m].Length - 1; i < sql.Length; i++)
+                {
+                    if (sql[i] == '\'')
+                    {
+                        i = sql.IndexOf('\'', i + 1);
+                    }
+                    else if (sql[i] == '(')
+                    {
+                        depth++;
+                    }
+                    else if (sql[i] == ')' && --depth == 0)
+                    {
+                        if (Regex.IsMatch(sql.Substring(i + 1), @"^\s*($|\)|WHERE\b|GROUP\b|ORDER\b|UNION\b)", Options))
+                        {
+                            sql = sql.Insert(i + 1, " subquery" + m);
+                        }
+                        break;
+                    }
+                }
+            }
+            return sql;
+        }
+
+        /// <summary>
+        /// :name 按名称（不分大小写，同名取第一个）绑定为 $n
+        /// </summary>
+        internal static string Bind(string sql, List<OracleParameter> parameters, NpgsqlParameterCollection target)
+        {
+            StringBuilder result = new StringBuilder();
+            Dictionary<string, int> positions = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i < sql.Length; i++)
+            {
+                char c = sql[i];
+                int end = i + 1;
+                if (c == '\'' || c == '"')
+                {
+                    end = sql.IndexOf(c, i + 1) + 1;
+                }
+                else if (c == '-' && end < sql.Length && sql[end] == '-')
+                {
+                    end = sql.IndexOf('\n', i);
+                }
+                else if (c == '/' && end < sql.Length && sql[end] == '*')
+                {
+                    end = sql.IndexOf("*/", i, StringComparison.Ordinal) + 2;
+                }
+                else if (c == ':' && end < sql.Length && sql[end] == ':')
+                {
+                    end++;
+                }
+                else if (c == ':' && end < sql.Length && (char.IsLetter(sql[end]) || sql[end] == '_'))
+                {
+                    while (end < sql.Length && (char.IsLetterOrDigit(sql[end]) || sql[end] == '_'))
+                    {
+                        end++;
+                    }
+                    string name = sql.Substring(i + 1, end - i - 1);
+                    int position;
+                    if (!positions.TryGetValue(name, out position))
+                    {
+                        OracleParameter parameter = parameters.Find(p => string.Equals(p.ParameterName.TrimStart(':'), name, StringComparison.OrdinalIgnoreCase));
+                        if (parameter == null)
+                        {
+                            throw new InvalidOperationException("ORA-01008: not all variables bound (:" + name + ")");
+                        }
+                        target.Add(ToNpgsql(parameter));
+                        position = target.Count;
+                        positions.Add(name, position);
+                    }
+                    result.Append('$').Append(position);
+                    i = end - 1;
+                    continue;
+                }
+                if (end <= i)
+                {
+                    end = sql.Length;
+                }
+                result.Append(sql, i, end - i);
+                i = end - 1;
+            }
+            string text = result.ToString();
+            foreach (KeyValuePair<string, int> position in positions)
+            {
+                // 只出现在 IS NULL 中的无类型参数，PostgreSQL 无法推断类型
+                string placeholder = @"\$" + position.Value + @"(?!\d)";
+                if (target[position.Value - 1].NpgsqlDbType == NpgsqlDbType.Unknown
+                    && Regex.Matches(text, placeholder).Count == Regex.Matches(text, placeholder + @"\s+IS\s+(NOT\s+)?NULL\b", Options).Count)
+                {
+                    text = Regex.Replace(text, placeholder, "$0::text");
+                }
+            }
+            return text;
+        }
+
+        /// <summary>
+        /// 存储过程的输入参数按名称传入（name => $n）
+        /// </summary>
+        internal static string BindNamedArguments(List<OracleParameter> parameters, NpgsqlParameterCollection target)
+        {
+            List<string> arguments = new List<string>();
+            foreach (OracleParameter parameter in parameters)
+            {
+                if (parameter.Direction == ParameterDirection.Input)
+                {
+                    target.Add(ToNpgsql(parameter));
+                    arguments.Add(parameter.ParameterName.TrimStart(':') + " => $" + target.Count);
+                }
+            }
+            return string.Join(", ", arguments);
+        }
+
+        /// <summary>
+        /// 值按 Oracle 的规则转换：字符串不定类型由服务器推断，空串即 NULL
+        /// </summary>
+        private static NpgsqlParameter ToNpgsql(OracleParameter parameter)
+        {
+            object value = parameter.Value;
+            NpgsqlParameter result = new NpgsqlParameter();
+            switch (parameter.OracleDbType)
+            {
+                case OracleDbType.Int32:
+                    result.NpgsqlDbType = NpgsqlDbType.Integer;
+                    break;
+                case OracleDbType.Decimal:
+                    result.NpgsqlDbType = NpgsqlDbType.Numeric;
+                    break;
+                case OracleDbType.Date:
+                    result.NpgsqlDbType = NpgsqlDbType.Timestamp;
+                    break;
+                case null:
+                    if (value is DateTime)
+                    {
+                        goto case OracleDbType.Date;
+                    }
+                    if (value != null && !(value is string))
+                    {
+                        result.Value = value;
+                        return result;
+                    }
+                    goto default;
+                default:
+                    result.NpgsqlDbType = NpgsqlDbType.Unknown;
+                    break;
+            }
+            if (value == null || value == DBNull.Value || value as string == "")
+            {
+                result.Value = DBNull.Value;
+            }
+            else if (result.NpgsqlDbType == NpgsqlDbType.Integer)
+            {
+                result.Value = Convert.ToInt32(value, CultureInfo.InvariantCulture);
+            }
+            else if (result.NpgsqlDbType == NpgsqlDbType.Numeric)
+            {
+                result.Value = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+            }
+            else if (result.NpgsqlDbType == NpgsqlDbType.Timestamp)
+            {
+                result.Value = DateTime.SpecifyKind(Convert.ToDateTime(value, CultureInfo.InvariantCulture), DateTimeKind.Unspecified);
+            }
+            else
+            {
+                result.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
+            }
+            return result;
+        }
+    }
+}
