@@ -200,7 +200,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                         FROM
 	                        TP_PC_GROUTINGLINE l
 	                        LEFT JOIN TP_MST_USER u ON l.USERID = u.USERID
-	                        LEFT JOIN TP_MST_USER m ON l.USERID = m.USERID
+	                        LEFT JOIN TP_MST_USER m ON l.MONITORID = m.USERID
 	                        LEFT JOIN TP_MST_GMOULDTYPE t ON l.GMOULDTYPEID = t.GMOULDTYPEID 
                         WHERE
 	                        l.VALUEFLAG = '1' --有效标识
