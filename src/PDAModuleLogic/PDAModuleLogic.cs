@@ -154,7 +154,37 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 
         public static DataSet GetScrapProductInfo(string usercode, SUserInfo userInfo)
         {
-            return null;
+            IDBConnection dbConnection = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+
+            try
+            {
+                dbConnection.Open();
+                string strSql = @"Select sp.ScrapProductID, sp.BarCode, sp.GoodsCode, sp.GoodsLevelTypeID, sp.ScrapType,
+                                         sp.AuditStatus, sp.AuditDate, sp.CreateTime
+                                    from TP_PM_ScrapProduct sp
+                                   where sp.ValueFlag = 1
+                                     and sp.AccountID = :AccountID
+                                     and exists (select 1 from TP_PM_ScrapResponsible sr
+                                                  where sr.ScrapProductID = sp.ScrapProductID and sr.UserCode = :UserCode)
+                                   order by sp.CreateTime desc, sp.ScrapProductID desc";
+                IDataParameter[] parameters = new IDataParameter[]
+                {
+                    new OracleParameter(":AccountID", OracleDbType.Int32, userInfo.AccountID, ParameterDirection.Input),
+                    new OracleParameter(":UserCode", OracleDbType.NVarchar2, (object)usercode ?? DBNull.Value, ParameterDirection.Input)
+                };
+                return dbConnection.GetSqlResultToDs(strSql, parameters);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+            finally
+            {
+                if (dbConnection.ConnState == ConnectionState.Open)
+                {
+                    dbConnection.Close();
+                }
+            }
         }
 
         #endregion

@@ -27,7 +27,22 @@ namespace Oracle.DataAccess.Client
             sql = Regex.Replace(sql, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", Options);
             sql = Regex.Replace(sql, @"^\s*(BEGIN\b.*\bEND);\s*$", "DO $$$$ $1 $$$$", Options);
             sql = Regex.Replace(sql, @"\s+AND\s+ROWNUM\s*=\s*1\s*\)", " LIMIT 1)", Options);
-            return AliasFromSubqueries(sql);
+            return AliasFromSubqueries(UnqualifyUpdateTargets(sql));
+        }
+
+        /// <summary>
+        /// UPDATE table alias SET alias.col = … 改为 SET col = …（PostgreSQL 的 SET 列不带别名）
+        /// </summary>
+        private static string UnqualifyUpdateTargets(string sql)
+        {
+            Match update = Regex.Match(sql, @"^\s*UPDATE\s+\w+\s+(?!SET\b)(\w+)\s+SET\b(.*?)(\bWHERE\b|$)", Options);
+            if (!update.Success)
+            {
+                return sql;
+            }
+            Group set = update.Groups[2];
+            string targets = Regex.Replace(set.Value, @"\b" + update.Groups[1].Value + @"\.(\w+)(?=\s*=)", "$1", Options);
+            return sql.Substring(0, set.Index) + targets + sql.Substring(set.Index + set.Length);
         }
 
         /// <summary>
