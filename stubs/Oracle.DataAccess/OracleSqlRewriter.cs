@@ -135,14 +135,14 @@ namespace Oracle.DataAccess.Client
                 i = end - 1;
             }
             string text = result.ToString();
-            foreach (KeyValuePair<string, int> position in positions)
+            foreach (int position in positions.Values)
             {
-                // 只出现在 IS NULL 中的无类型参数，PostgreSQL 无法推断类型
-                string placeholder = @"\$" + position.Value + @"(?!\d)";
-                if (target[position.Value - 1].NpgsqlDbType == NpgsqlDbType.Unknown
-                    && Regex.Matches(text, placeholder).Count == Regex.Matches(text, placeholder + @"\s+IS\s+(NOT\s+)?NULL\b", Options).Count)
+                // 无类型参数第一次出现在 IS NULL 中时，PostgreSQL 无法推断类型
+                Match first = Regex.Match(text, @"\$" + position + @"(?!\d)");
+                if (target[position - 1].NpgsqlDbType == NpgsqlDbType.Unknown
+                    && Regex.IsMatch(text.Substring(first.Index + first.Length), @"^\s+IS\s+(NOT\s+)?NULL\b", Options))
                 {
-                    text = Regex.Replace(text, placeholder, "$0::text");
+                    text = text.Insert(first.Index + first.Length, "::text");
                 }
             }
             return text;

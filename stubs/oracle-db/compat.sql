@@ -14,10 +14,21 @@ CREATE FUNCTION public.oracle_divide(bigint, bigint) RETURNS numeric
 CREATE OPERATOR public./ (LEFTARG = integer, RIGHTARG = integer, FUNCTION = public.oracle_divide);
 CREATE OPERATOR public./ (LEFTARG = bigint, RIGHTARG = bigint, FUNCTION = public.oracle_divide);
 
+-- nvl of a character value and a text (orafce's nvl wants one type)
+CREATE FUNCTION public.nvl(text, text) RETURNS text
+    LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
+
 -- to_char of a character value gives it back
 CREATE FUNCTION public.to_char(text) RETURNS text
     LANGUAGE sql IMMUTABLE STRICT AS 'SELECT $1';
 
 ALTER FUNCTION public.oracle_divide(integer, integer) OWNER TO prd;
 ALTER FUNCTION public.oracle_divide(bigint, bigint) OWNER TO prd;
+ALTER FUNCTION public.nvl(text, text) OWNER TO prd;
 ALTER FUNCTION public.to_char(text) OWNER TO prd;
+
+-- Oracle's || skips NULL (a NULL string is the empty string)
+CREATE FUNCTION public.oracle_concat(text, text) RETURNS text
+    LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN $1 IS NULL AND $2 IS NULL THEN NULL ELSE pg_catalog.textcat(coalesce($1, ''''), coalesce($2, '''')) END';
+CREATE OPERATOR public.|| (LEFTARG = text, RIGHTARG = text, FUNCTION = public.oracle_concat);
+ALTER FUNCTION public.oracle_concat(text, text) OWNER TO prd;
