@@ -4,6 +4,7 @@ using System.Linq;
 using Brisalin.IBOSS.PRD.Service.DataModels;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Xunit;
+using static PDAModuleLogic.Tests.TestDatabase;
 using static Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
 using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 
@@ -21,25 +22,20 @@ namespace PDAModuleLogic.Tests
             TestDatabase.Seed("grouting.sql", "defects.sql");
         }
 
-        private static string[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
-        }
-
         [Fact]
         public void DutyProceduresOfABarcodeAndDefectWithTheirJobs()
         {
             DataSet all = Logic.GetDutyProcedureByBarCode("B1001", 50, 1);
-            Assert.Equal(new[] { "1", "2", "3" }, Column(all.Tables["TProcedure"], "PRODUCTIONDATAID"));
-            Assert.Equal(new[] { "1", "2" }, Column(all.Tables["TP_PC_DefectProcedureJobs"], "PROCEDUREID"));
+            Assert.Equal(new[] { "1", "2", "3" }, Rows(all.Tables["TProcedure"], "PRODUCTIONDATAID"));
+            Assert.Equal(new[] { "1", "2" }, Rows(all.Tables["TP_PC_DefectProcedureJobs"], "PROCEDUREID"));
 
             ServiceResultEntity last = Logic.GetDutyProcedureByBarCodeForTamper("B1001", 50, 1);
             Assert.Equal(ServiceResultStatus.Success, last.Status);
-            Assert.Equal(new[] { "1", "3" }, Column(last.Data.Tables["TProcedure"], "PRODUCTIONDATAID"));
+            Assert.Equal(new[] { "1", "3" }, Rows(last.Data.Tables["TProcedure"], "PRODUCTIONDATAID"));
             Assert.Equal("修坯", last.Data.Tables["TProcedure"].Rows[1]["DUTYPROCEDURENAME"]);
 
             DataTable jobs = Logic.GetDutyJobsCodeByUser(1, 50, 2).Tables[0];
-            Assert.Equal(new[] { "修坯工" }, Column(jobs, "JOBSNAME"));
+            Assert.Equal(new[] { "修坯工" }, Rows(jobs, "JOBSNAME"));
             Assert.Equal(10, jobs.Rows[0]["USERID"]);
         }
 
@@ -141,7 +137,7 @@ namespace PDAModuleLogic.Tests
         [Fact]
         public void ScrapProductInfoListsTheUsersScrapOrders()
         {
-            Assert.Equal(new[] { "702", "701" }, Column(Logic.GetScrapProductInfo("U10", u10).Tables[0], "SCRAPPRODUCTID"));
+            Assert.Equal(new[] { "702", "701" }, Rows(Logic.GetScrapProductInfo("U10", u10).Tables[0], "SCRAPPRODUCTID"));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Brisalin.IBOSS.PRD.Service.DataModels;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Xunit;
+using static PDAModuleLogic.Tests.TestDatabase;
 using static Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
 using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 
@@ -21,11 +22,6 @@ namespace PDAModuleLogic.Tests
         public GroutingTests()
         {
             TestDatabase.Seed("grouting.sql");
-        }
-
-        private static string[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
         }
 
         private static string LineDetailJson(string date)
@@ -46,30 +42,30 @@ namespace PDAModuleLogic.Tests
             Assert.Equal(2L, TestDatabase.Scalar("SELECT count(*) FROM tp_pc_classesdetail d JOIN tp_pc_classessetting s USING (classessettingid) WHERE s.usercode = 'U10' AND d.staffid IN (100, 101)"));
 
             ServiceResultEntity batches = Logic.GetGroutingLineBatchNo("GL01", Today, u10);
-            Assert.Equal(new[] { "6", "7" }, Column(batches.Data.Tables["GroutingLineBatchNo"], "GROUTINGBATCHNO"));
+            Assert.Equal(new[] { "6", "7" }, Rows(batches.Data.Tables["GroutingLineBatchNo"], "GROUTINGBATCHNO"));
 
             ServiceResultEntity grouting = Logic.GetGroutingLineGrouting("GL01", Today, "7", u10);
             Assert.Equal(ServiceResultStatus.Success, grouting.Status);
             DataTable details = grouting.Data.Tables["GroutingLineDetail"];
-            Assert.Equal(new[] { "GL01-01", "GL01-02" }, Column(details, "GROUTINGMOULDCODE"));
-            Assert.Equal(new[] { "1", "0" }, Column(details, "GROUTINGFLAG"));
-            Assert.Equal(new[] { "", "模具损坏" }, Column(details, "NOGROUTINGRREASON"));
-            Assert.Equal(new[] { "G001", "G002" }, Column(details, "GOODSCODE"));
+            Assert.Equal(new[] { "GL01-01", "GL01-02" }, Rows(details, "GROUTINGMOULDCODE"));
+            Assert.Equal(new[] { "1", "0" }, Rows(details, "GROUTINGFLAG"));
+            Assert.Equal(new[] { "", "模具损坏" }, Rows(details, "NOGROUTINGRREASON"));
+            Assert.Equal(new[] { "G001", "G002" }, Rows(details, "GOODSCODE"));
         }
 
         [Fact]
         public void MouldGroutingListsBatchesOneMouldAndTheNextUnboundMould()
         {
-            Assert.Equal(new[] { "3", "4" }, Column(Logic.GetGroutingMouldBatchNo("GL01-01", "2026-11-30", u10).Data.Tables["GroutingMouldBatchNo"], "GROUTINGBATCHNO"));
+            Assert.Equal(new[] { "3", "4" }, Rows(Logic.GetGroutingMouldBatchNo("GL01-01", "2026-11-30", u10).Data.Tables["GroutingMouldBatchNo"], "GROUTINGBATCHNO"));
 
             DataTable mould = Logic.GetGroutingMouldGrouting("GL01-01", "2026-11-30", "3", u10).Data.Tables["GroutingMouldDetail"];
-            Assert.Equal(new[] { "1001" }, Column(mould, "GROUTINGDAILYDETAILID"));
+            Assert.Equal(new[] { "1001" }, Rows(mould, "GROUTINGDAILYDETAILID"));
             Assert.Equal("U11", mould.Rows[0]["MONITORCODE"]);
             Assert.Equal(2, Logic.GetGroutingMouldGrouting("GL01-01", "2026-11-30", "", u10).Data.Tables["GroutingMouldDetail"].Rows.Count);
 
             ServiceResultEntity next = Logic.GetGroutingMouldGroutingNext("GL01-01", "2026-11-30", "3", u10);
             Assert.Equal(ServiceResultStatus.Succeed, next.Status);
-            Assert.Equal(new[] { "1002" }, Column(next.Data.Tables["GroutingMouldDetail"], "GROUTINGDAILYDETAILID"));
+            Assert.Equal(new[] { "1002" }, Rows(next.Data.Tables["GroutingMouldDetail"], "GROUTINGDAILYDETAILID"));
 
             Assert.Equal(ServiceResultStatus.Failed_NoResult, Logic.GetGroutingMouldBatchNo("GL01-01", Today, u10).Status);
         }
@@ -98,7 +94,7 @@ namespace PDAModuleLogic.Tests
             ServiceResultEntity detail = Logic.GetGroutingLineDetail("GL01", Today, u10);
             Assert.Equal(ServiceResultStatus.Success, detail.Status);
             Assert.Equal("U11", detail.Data.Tables["GroutingLine"].Rows[0]["MONITORUSERCODE"]);
-            Assert.Equal(new[] { "GL01-01", "GL01-02" }, Column(detail.Data.Tables["GroutingLineDetail"], "GROUTINGMOULDCODE"));
+            Assert.Equal(new[] { "GL01-01", "GL01-02" }, Rows(detail.Data.Tables["GroutingLineDetail"], "GROUTINGMOULDCODE"));
 
             ServiceResultEntity refused = Logic.GetGroutingLineDetail("GL01", old, u10);
             Assert.Equal(ServiceResultStatus.Warning, refused.Status);
@@ -136,7 +132,7 @@ namespace PDAModuleLogic.Tests
         {
             DataTable reasons = Logic.GetGroutingNoGroutingReason(u10).Data.Tables["GroutingNoGroutingReason"];
 
-            Assert.Equal(new[] { "停电", "模具损坏" }, Column(reasons, "DICTIONARYVALUE"));
+            Assert.Equal(new[] { "停电", "模具损坏" }, Rows(reasons, "DICTIONARYVALUE"));
         }
     }
 }

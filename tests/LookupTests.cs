@@ -5,6 +5,7 @@ using Brisalin.IBOSS.PRD.Service.DataModels;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Brisalin.IBOSS.PRD.WCF.DataModels.PMModule;
 using Xunit;
+using static PDAModuleLogic.Tests.TestDatabase;
 using static Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
 using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 
@@ -22,28 +23,23 @@ namespace PDAModuleLogic.Tests
             TestDatabase.Seed("grouting.sql", "defects.sql", "lookups.sql");
         }
 
-        private static string[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
-        }
-
         [Fact]
         public void CheckListsHoldTheUsersValidSheetsInTheDateRange()
         {
             InCheckedEntity entity = new InCheckedEntity { BeginDate = new DateTime(2026, 11, 15), EndDate = new DateTime(2026, 12, 5, 23, 0, 0) };
 
-            Assert.Equal(new[] { "IC001" }, Column(Logic.GetAllInChecked(entity, u10).Tables[0], "INCHECKEDNO"));
-            Assert.Equal(new[] { "GB001" }, Column(Logic.GetAllGBChecked(entity, u10).Tables[0], "GBCHECKEDNO"));
+            Assert.Equal(new[] { "IC001" }, Rows(Logic.GetAllInChecked(entity, u10).Tables[0], "INCHECKEDNO"));
+            Assert.Equal(new[] { "GB001" }, Rows(Logic.GetAllGBChecked(entity, u10).Tables[0], "GBCHECKEDNO"));
             DataTable moulds = Logic.GetAllMouldChecked(entity, u10).Tables[0];
-            Assert.Equal(new[] { "MC001" }, Column(moulds, "CHECKEDNO"));
+            Assert.Equal(new[] { "MC001" }, Rows(moulds, "CHECKEDNO"));
             Assert.Equal("U11", moulds.Rows[0]["CREATEUSERCODE"]);
 
             entity.EndDate = new DateTime(2026, 12, 31);
             entity.InCheckedName = "五";
-            Assert.Equal(new[] { "IC005" }, Column(Logic.GetAllInChecked(entity, u10).Tables[0], "INCHECKEDNO"));
+            Assert.Equal(new[] { "IC005" }, Rows(Logic.GetAllInChecked(entity, u10).Tables[0], "INCHECKEDNO"));
             entity.InCheckedName = null;
             entity.Remarks = "备注";
-            Assert.Equal(new[] { "GB001" }, Column(Logic.GetAllGBChecked(entity, u10).Tables[0], "GBCHECKEDNO"));
+            Assert.Equal(new[] { "GB001" }, Rows(Logic.GetAllGBChecked(entity, u10).Tables[0], "GBCHECKEDNO"));
         }
 
         [Fact]
@@ -52,21 +48,21 @@ namespace PDAModuleLogic.Tests
             DataSet inProduction = Logic.GetInProductionAndProductionData("B1001", u10);
             Assert.Equal("修坯", inProduction.Tables[0].Rows[0]["PROCEDURENAME"]);
             Assert.Equal(1, inProduction.Tables[0].Rows[0]["ENDMODE"]);
-            Assert.Equal(new[] { "1", "2", "3", "4", "6", "500" }, Column(inProduction.Tables[1], "PRODUCTIONDATAID"));
+            Assert.Equal(new[] { "1", "2", "3", "4", "6", "500" }, Rows(inProduction.Tables[1], "PRODUCTIONDATAID"));
 
             DataSet finished = Logic.GetInProductionAndProductionData("B1005", u10);
             Assert.Equal(2, finished.Tables[0].Rows[0]["ENDMODE"]);
             Assert.Empty(finished.Tables[1].Rows);
 
             TestDatabase.Execute("UPDATE tp_mst_systemsetting SET settingvalue = '0' WHERE settingcode = 'S_PM_015'");
-            Assert.Equal(new[] { "1", "2", "3", "4", "500" }, Column(Logic.GetInProductionAndProductionData("B1001", u10).Tables[1], "PRODUCTIONDATAID"));
+            Assert.Equal(new[] { "1", "2", "3", "4", "500" }, Rows(Logic.GetInProductionAndProductionData("B1001", u10).Tables[1], "PRODUCTIONDATAID"));
         }
 
         [Fact]
         public void ProductionLookupsOfABarcode()
         {
             Assert.Equal("1", Logic.GetReFine("B1001").Tables[0].Rows[0]["ISREFIRE"].ToString());
-            Assert.Equal(new[] { "3", "2" }, Column(Logic.GetProductionData(new SearchProductionDataEntity { ProcedureID = 2, BarCode = "B1001" }, u10), "PRODUCTIONDATAID"));
+            Assert.Equal(new[] { "3", "2" }, Rows(Logic.GetProductionData(new SearchProductionDataEntity { ProcedureID = 2, BarCode = "B1001" }, u10), "PRODUCTIONDATAID"));
 
             DataRow grouting = Logic.GetGroutingProducttByBarCode("B1001").Tables[0].Rows[0];
             Assert.Equal("U10:10:GL01-01:0:", grouting["GROUTINGUSERCODE"] + ":" + grouting["GROUTINGNUM"] + ":" + grouting["MOULDCODE"] + ":" + grouting["ISPUBLICBODY"] + ":" + grouting["ISPUBLICBODYTRACH"]);
@@ -113,18 +109,18 @@ namespace PDAModuleLogic.Tests
         public void GoodsAreSearchedByEveryGivenFilterWithTheirImages()
         {
             DataSet byType = Logic.SerachGoods(u10, new GoodsEntity { GoodsTypeCode = "001001" });
-            Assert.Equal(new[] { "G001", "G003" }, Column(byType.Tables[0], "GOODSCODE"));
-            Assert.Equal(new[] { "GoodsImage/G001.jpg" }, Column(byType.Tables[1], "IMAGEPATH"));
+            Assert.Equal(new[] { "G001", "G003" }, Rows(byType.Tables[0], "GOODSCODE"));
+            Assert.Equal(new[] { "GoodsImage/G001.jpg" }, Rows(byType.Tables[1], "IMAGEPATH"));
 
-            Assert.Equal(new[] { "G001" }, Column(Logic.SerachGoods(u10, new GoodsEntity { GoodsTypeCode = "001001", ValueFlag = "1", CeaseFlag = "0" }).Tables[0], "GOODSCODE"));
-            Assert.Equal(new[] { "G002" }, Column(Logic.SerachGoods(u10, new GoodsEntity { GoodsName = "洗面", GoodsModel = "", GlazeTypeID = 2 }).Tables[0], "GOODSCODE"));
+            Assert.Equal(new[] { "G001" }, Rows(Logic.SerachGoods(u10, new GoodsEntity { GoodsTypeCode = "001001", ValueFlag = "1", CeaseFlag = "0" }).Tables[0], "GOODSCODE"));
+            Assert.Equal(new[] { "G002" }, Rows(Logic.SerachGoods(u10, new GoodsEntity { GoodsName = "洗面", GoodsModel = "", GlazeTypeID = 2 }).Tables[0], "GOODSCODE"));
             Assert.Empty(Logic.SerachGoods(u10, new GoodsEntity { GoodsID = 1, GoodsSpecification = "500" }).Tables[0].Rows);
         }
 
         [Fact]
         public void MouldOperationInitOfSettlementIsItsSetting()
         {
-            Assert.Equal(new[] { "25" }, Column(Logic.GetGroutingMouldOperationInit(u10, 6), "SETTINGVALUE"));
+            Assert.Equal(new[] { "25" }, Rows(Logic.GetGroutingMouldOperationInit(u10, 6), "SETTINGVALUE"));
             Assert.Null(Logic.GetGroutingMouldOperationInit(u10, 5));
         }
 
@@ -134,12 +130,12 @@ namespace PDAModuleLogic.Tests
             DataSet byCode = Logic.GetGroutingLineMould(u10, "GL01", null);
             Assert.Equal("正常", byCode.Tables["GroutingLineInfo"].Rows[0]["GROUTINGLINESTATUSNAME"]);
             DataTable moulds = byCode.Tables["GMouldInfo"];
-            Assert.Equal(new[] { "GL01-01", "GL01-02", "GL01-03" }, Column(moulds, "GLINEDETAILCODE"));
-            Assert.Equal(new[] { "MB01", "", "" }, Column(moulds, "MOULDBARCODE"));
-            Assert.Equal(new[] { "换模", "", "" }, Column(moulds, "RECORDREMARKS"));
-            Assert.Equal(new[] { "1", "0", "1" }, Column(moulds, "MOULDOUTPUTNO"));
+            Assert.Equal(new[] { "GL01-01", "GL01-02", "GL01-03" }, Rows(moulds, "GLINEDETAILCODE"));
+            Assert.Equal(new[] { "MB01", "", "" }, Rows(moulds, "MOULDBARCODE"));
+            Assert.Equal(new[] { "换模", "", "" }, Rows(moulds, "RECORDREMARKS"));
+            Assert.Equal(new[] { "1", "0", "1" }, Rows(moulds, "MOULDOUTPUTNO"));
 
-            Assert.Equal(new[] { "GL02-01" }, Column(Logic.GetGroutingLineMould(u10, null, 2).Tables["GMouldInfo"], "GLINEDETAILCODE"));
+            Assert.Equal(new[] { "GL02-01" }, Rows(Logic.GetGroutingLineMould(u10, null, 2).Tables["GMouldInfo"], "GLINEDETAILCODE"));
             Assert.Null(Logic.GetGroutingLineMould(u10, "GL09", null));
         }
 
@@ -149,7 +145,7 @@ namespace PDAModuleLogic.Tests
             DataRow mould = Logic.GetMouldEditInfo(u10, "MB01").Rows[0];
             Assert.Equal("石膏模:石膏厂:在用", mould["MOULDTYPENAME"] + ":" + mould["SUPPLIERNAME"] + ":" + mould["MOULDSTATUSNAME"]);
 
-            Assert.Equal(new[] { "10", "20" }, Column(Logic.GetUserCodeOnMould(u10, "U10"), "USERID").OrderBy(id => id));
+            Assert.Equal(new[] { "10", "20" }, Rows(Logic.GetUserCodeOnMould(u10, "U10"), "USERID").OrderBy(id => id));
         }
     }
 }

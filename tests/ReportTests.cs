@@ -4,6 +4,7 @@ using System.Linq;
 using Brisalin.IBOSS.PRD.Service.DataModels;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Xunit;
+using static PDAModuleLogic.Tests.TestDatabase;
 using static Brisalin.IBOSS.PRD.Basics.BaseResources.Constant;
 using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 
@@ -21,11 +22,6 @@ namespace PDAModuleLogic.Tests
         public ReportTests()
         {
             TestDatabase.Seed("grouting.sql", "reports.sql");
-        }
-
-        private static string[] Rows(DataTable table, params string[] columns)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => string.Join("|", columns.Select(c => r[c].ToString().Trim()))).ToArray();
         }
 
         [Fact]

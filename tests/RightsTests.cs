@@ -2,6 +2,7 @@ using System.Data;
 using System.Linq;
 using Brisalin.IBOSS.PRD.Service.DataModels;
 using Xunit;
+using static PDAModuleLogic.Tests.TestDatabase;
 using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 
 namespace PDAModuleLogic.Tests
@@ -68,8 +69,8 @@ namespace PDAModuleLogic.Tests
         [Fact]
         public void GMouldStatusRightListsTheGrantedButtons()
         {
-            Assert.Equal(new[] { "040201" }, Codes(Logic.GetGMouldStatusRight(TestDatabase.User(10, "U10")), "FUNCTIONCODE"));
-            Assert.Equal(new[] { "040202", "040201" }, Codes(Logic.GetGMouldStatusRight(TestDatabase.User(12, "U12")), "FUNCTIONCODE"));
+            Assert.Equal(new[] { "040201" }, Rows(Logic.GetGMouldStatusRight(TestDatabase.User(10, "U10")), "FUNCTIONCODE"));
+            Assert.Equal(new[] { "040202", "040201" }, Rows(Logic.GetGMouldStatusRight(TestDatabase.User(12, "U12")), "FUNCTIONCODE"));
             Assert.Empty(Logic.GetGMouldStatusRight(TestDatabase.User(11, "U11")).Rows);
         }
 
@@ -77,15 +78,10 @@ namespace PDAModuleLogic.Tests
         public void ProductionLineMenuFollowsTheProcedurePurview()
         {
             DataTable all = Logic.GetProductionLineMenu(TestDatabase.User(10, "U10"));
-            Assert.Equal(new[] { "1", "2", "3", "4", "5", "7" }, Codes(all, "PROCEDUREID"));
+            Assert.Equal(new[] { "1", "2", "3", "4", "5", "7" }, Rows(all, "PROCEDUREID"));
             Assert.Equal("PL02", all.Rows[5]["PRODUCTIONLINECODE"]);
 
-            Assert.Equal(new[] { "2" }, Codes(Logic.GetProductionLineMenu(TestDatabase.User(11, "U11")), "PROCEDUREID"));
-        }
-
-        private static string[] Codes(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
+            Assert.Equal(new[] { "2" }, Rows(Logic.GetProductionLineMenu(TestDatabase.User(11, "U11")), "PROCEDUREID"));
         }
     }
 }

@@ -6,6 +6,7 @@ using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Brisalin.IBOSS.PRD.WCF.DataModels.HRModule;
 using Brisalin.IBOSS.PRD.WCF.DataModels.PCModule;
 using Xunit;
+using static PDAModuleLogic.Tests.TestDatabase;
 using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 
 namespace PDAModuleLogic.Tests
@@ -20,11 +21,6 @@ namespace PDAModuleLogic.Tests
         public StaffTests()
         {
             TestDatabase.Seed("staff.sql");
-        }
-
-        private static string[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
         }
 
         private static ClassesDetailSettingEntity Detail(string jobs, string staffID, string staffCode)
@@ -45,8 +41,8 @@ namespace PDAModuleLogic.Tests
             Assert.Equal("早班", user["REMARKS"]);
             Assert.Equal(DateTime.Today, user["ACCOUNTDATE"]);
             DataTable details = classes.Tables["Table2"];
-            Assert.Equal(new[] { "S100", "S103" }, Column(details, "STAFFCODE").OrderBy(c => c));
-            Assert.Equal(new[] { "转正", "转正" }, Column(details, "STAFFSTATUSNAME"));
+            Assert.Equal(new[] { "S100", "S103" }, Rows(details, "STAFFCODE").OrderBy(c => c));
+            Assert.Equal(new[] { "转正", "转正" }, Rows(details, "STAFFSTATUSNAME"));
             Assert.Equal(2m, TestDatabase.Scalar("SELECT max(ujobsnum) FROM tp_pc_classesdetail WHERE classessettingid = 101"));
         }
 
@@ -56,21 +52,21 @@ namespace PDAModuleLogic.Tests
             DataSet classes = Logic.GetClassesSetting("U11", u10);
 
             Assert.Equal(DBNull.Value, classes.Tables["Table1"].Rows[0]["REMARKS"]);
-            Assert.Equal(new[] { "S103" }, Column(classes.Tables["Table2"], "STAFFCODE"));
+            Assert.Equal(new[] { "S103" }, Rows(classes.Tables["Table2"], "STAFFCODE"));
         }
 
         [Fact]
         public void StaffIsSearchedByCodeNameAndJobs()
         {
-            Assert.Equal(new[] { "S100" }, Column(Logic.SearchStaffInfo(new SearchStaffEntity { StaffCode = "S100" }, u10).Tables[0], "STAFFCODE"));
-            Assert.Equal(new[] { "S100", "S101", "S103" }, Column(Logic.SearchStaffInfo(new SearchStaffEntity { StaffName = "员工" }, u10).Tables[0], "STAFFCODE").OrderBy(c => c));
-            Assert.Equal(new[] { "S100", "S103" }, Column(Logic.SearchStaffInfo(new SearchStaffEntity { StaffName = "员工", Jobs = 1 }, u10).Tables[0], "STAFFCODE").OrderBy(c => c));
+            Assert.Equal(new[] { "S100" }, Rows(Logic.SearchStaffInfo(new SearchStaffEntity { StaffCode = "S100" }, u10).Tables[0], "STAFFCODE"));
+            Assert.Equal(new[] { "S100", "S101", "S103" }, Rows(Logic.SearchStaffInfo(new SearchStaffEntity { StaffName = "员工" }, u10).Tables[0], "STAFFCODE").OrderBy(c => c));
+            Assert.Equal(new[] { "S100", "S103" }, Rows(Logic.SearchStaffInfo(new SearchStaffEntity { StaffName = "员工", Jobs = 1 }, u10).Tables[0], "STAFFCODE").OrderBy(c => c));
         }
 
         [Fact]
         public void UserCodeIsFoundOnlyForValidWorkers()
         {
-            Assert.Equal(new[] { "10" }, Column(Logic.GetUserCode("U10", u10).Tables["TUser"], "USERID"));
+            Assert.Equal(new[] { "10" }, Rows(Logic.GetUserCode("U10", u10).Tables["TUser"], "USERID"));
             Assert.Empty(Logic.GetUserCode("U12", u10).Tables["TUser"].Rows);
             Assert.Empty(Logic.GetUserCode("U13", u10).Tables["TUser"].Rows);
         }
@@ -78,21 +74,21 @@ namespace PDAModuleLogic.Tests
         [Fact]
         public void DutyAndMissedStaffByJobsAndUser()
         {
-            Assert.Equal(new[] { "J01", "J02" }, Column(Logic.GetAllJobsByUserID(10, u10).Tables[0], "JOBSCODE"));
-            Assert.Equal(new[] { "S100", "S103" }, Column(Logic.GetDutyStaffByUserID(1, u10).Tables[0], "STAFFCODE"));
-            Assert.Equal(new[] { "S101" }, Column(Logic.GetDutyStaffByUserJobsID(2, u10, 10).Tables[0], "STAFFCODE"));
-            Assert.Equal(new[] { "S101" }, Column(Logic.GetDutyStaffByUserIDAndJobs(5, 2).Tables[0], "STAFFCODE"));
-            Assert.Equal(new[] { "S103" }, Column(Logic.SearchHrStaffInfo(11, u10).Tables[0], "STAFFCODE"));
+            Assert.Equal(new[] { "J01", "J02" }, Rows(Logic.GetAllJobsByUserID(10, u10).Tables[0], "JOBSCODE"));
+            Assert.Equal(new[] { "S100", "S103" }, Rows(Logic.GetDutyStaffByUserID(1, u10).Tables[0], "STAFFCODE"));
+            Assert.Equal(new[] { "S101" }, Rows(Logic.GetDutyStaffByUserJobsID(2, u10, 10).Tables[0], "STAFFCODE"));
+            Assert.Equal(new[] { "S101" }, Rows(Logic.GetDutyStaffByUserIDAndJobs(5, 2).Tables[0], "STAFFCODE"));
+            Assert.Equal(new[] { "S103" }, Rows(Logic.SearchHrStaffInfo(11, u10).Tables[0], "STAFFCODE"));
 
             DataTable missed = Logic.GetMissedStaffByUserID(10, u10).Tables[0];
-            Assert.Equal(new[] { "S100", "S101" }, Column(missed, "STAFFCODE").OrderBy(c => c));
+            Assert.Equal(new[] { "S100", "S101" }, Rows(missed, "STAFFCODE").OrderBy(c => c));
             Assert.Equal(new[] { "1:1", "2:2" }, missed.Rows.Cast<DataRow>().Select(r => r["UJOBSID"] + ":" + r["SJOBSID"]).OrderBy(c => c));
         }
 
         [Fact]
         public void UsersAreSearchedByEveryGivenFilter()
         {
-            Func<SUserEntity, string[]> search = filter => Column(Logic.SearchUserData(filter, u10).Tables[0], "USERCODE");
+            Func<SUserEntity, string[]> search = filter => Rows(Logic.SearchUserData(filter, u10).Tables[0], "USERCODE");
 
             Assert.Equal(new[] { "U10", "U11", "U12", "U13" }, search(new SUserEntity { UserCode = "U1" }));
             Assert.Equal(new[] { "U10" }, search(new SUserEntity { UserName = "张", LimitMAC = "BB", Remarks = "成型" }));

@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.IO;
+using System.Linq;
 using Brisalin.IBOSS.PRD.Basics.DataAccess;
 using Brisalin.IBOSS.PRD.Service.DataModels;
 using Npgsql;
@@ -58,6 +60,14 @@ END $$;";
                 connection.Open();
                 return command.ExecuteScalar();
             }
+        }
+
+        /// <summary>
+        /// 各行给出的列值（去掉首尾空白，以 | 连接）
+        /// </summary>
+        public static string[] Rows(DataTable table, params string[] columns)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => string.Join("|", columns.Select(c => r[c].ToString().Trim()))).ToArray();
         }
 
         /// <summary>
