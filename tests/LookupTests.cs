@@ -129,6 +129,7 @@ namespace PDAModuleLogic.Tests
         {
             DataSet byCode = Logic.GetGroutingLineMould(u10, "GL01", null);
             Assert.Equal("正常", byCode.Tables["GroutingLineInfo"].Rows[0]["GROUTINGLINESTATUSNAME"]);
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{6}$", byCode.Tables["GroutingLineInfo"].Rows[0]["LINEOPTIMESTAMP"].ToString());
             DataTable moulds = byCode.Tables["GMouldInfo"];
             Assert.Equal(new[] { "GL01-01", "GL01-02", "GL01-03" }, Rows(moulds, "GLINEDETAILCODE"));
             Assert.Equal(new[] { "MB01", "", "" }, Rows(moulds, "MOULDBARCODE"));

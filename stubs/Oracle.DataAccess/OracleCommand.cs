@@ -71,16 +71,19 @@ namespace Oracle.DataAccess.Client
             NpgsqlTransaction ownTransaction = Transaction == null ? Connection.Npgsql.BeginTransaction() : null;
             try
             {
-                NpgsqlCommand command = new NpgsqlCommand(null, Connection.Npgsql, Transaction?.Npgsql ?? ownTransaction);
-                command.CommandText = "SELECT * FROM " + CommandText + "(" + OracleSqlRewriter.BindNamedArguments(Parameters, command.Parameters) + ")";
+                NpgsqlTransaction transaction = Transaction?.Npgsql ?? ownTransaction;
                 Dictionary<string, object> outputs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-                using (NpgsqlDataReader reader = command.ExecuteReader())
+                using (NpgsqlCommand command = new NpgsqlCommand(null, Connection.Npgsql, transaction))
                 {
-                    if (reader.Read())
+                    command.CommandText = "SELECT * FROM " + CommandText + "(" + OracleSqlRewriter.BindNamedArguments(Parameters, command.Parameters) + ")";
+                    using (NpgsqlDataReader reader = command.ExecuteReader())
                     {
-                        for (int i = 0; i < reader.FieldCount; i++)
+                        if (reader.Read())
                         {
-                            outputs[reader.GetName(i)] = reader.GetValue(i);
+                            for (int i = 0; i < reader.FieldCount; i++)
+                            {
+                                outputs[reader.GetName(i)] = reader.GetValue(i);
+                            }
                         }
                     }
                 }
@@ -95,7 +98,7 @@ namespace Oracle.DataAccess.Client
                     if (parameter.OracleDbType == OracleDbType.RefCursor)
                     {
                         DataTable table = new DataTable(dataSet.Tables.Count == 0 ? "Table" : "Table" + dataSet.Tables.Count);
-                        NpgsqlCommand fetch = new NpgsqlCommand("FETCH ALL FROM \"" + value + "\"", Connection.Npgsql, command.Transaction);
+                        using (NpgsqlCommand fetch = new NpgsqlCommand("FETCH ALL FROM \"" + value + "\"", Connection.Npgsql, transaction))
                         using (NpgsqlDataReader reader = fetch.ExecuteReader())
                         {
                             OracleDataAdapter.Load(reader, table);
