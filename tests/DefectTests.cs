@@ -90,11 +90,13 @@ namespace PDAModuleLogic.Tests
         {
             ProductionDataEntity entity = new ProductionDataEntity { ProductionDataID = 500, ProcedureID = 4, ProductionDefects = new List<ProductionDefectEntity> { NewDefect() } };
 
-            ServiceResultEntity result = Logic.SaveDefectData(entity, TestDatabase.User(12, "U12"));
+            SUserInfo u12 = TestDatabase.User(12, "U12");
+            u12.UserName = "王五";
+            ServiceResultEntity result = Logic.SaveDefectData(entity, u12);
 
             Assert.Equal(ServiceResultStatus.Success, result.Status);
             Assert.Equal(0, TestDatabase.Scalar("SELECT valueflag FROM tp_pm_productiondata WHERE productiondataid = 500"));
-            Assert.Equal("1:U12:B1001", TestDatabase.Scalar("SELECT valueflag || ':' || usercode || ':' || barcode FROM tp_pm_productiondata WHERE productiondataid = 1001"));
+            Assert.Equal("1:U12:王五:B1001", TestDatabase.Scalar("SELECT valueflag || ':' || usercode || ':' || username || ':' || barcode FROM tp_pm_productiondata WHERE productiondataid = 1001"));
             Assert.Equal("0:0", TestDatabase.Scalar("SELECT d.valueflag || ':' || r.valueflag FROM tp_pm_defect d JOIN tp_pm_defectresponsible r USING (productiondefectid) WHERE productiondefectid = 600"));
             Assert.Equal("51:D51:1001:B1001:4:1", TestDatabase.Scalar("SELECT defectid || ':' || defectcode || ':' || productiondataid || ':' || barcode || ':' || procedureid || ':' || valueflag FROM tp_pm_defect WHERE productiondefectid = 1001"));
             Assert.Equal(102, TestDatabase.Scalar("SELECT staffid FROM tp_pm_defectresponsible WHERE productiondefectid = 1001"));

@@ -66,6 +66,10 @@ namespace PDAModuleLogic.Tests
             ServiceResultEntity next = Logic.GetGroutingMouldGroutingNext("GL01-01", "2026-11-30", "3", u10);
             Assert.Equal(ServiceResultStatus.Succeed, next.Status);
             Assert.Equal(new[] { "1002" }, Rows(next.Data.Tables["GroutingMouldDetail"], "GROUTINGDAILYDETAILID"));
+            // 更新过的行排在后面：最后一个模具之后仍回到最小的模具
+            TestDatabase.Execute("UPDATE tp_pm_groutingdailydetail SET barcode = NULL WHERE groutingdailydetailid = 1001");
+            next = Logic.GetGroutingMouldGroutingNext("GL01-02", "2026-11-30", "3", u10);
+            Assert.Equal(new[] { "1001" }, Rows(next.Data.Tables["GroutingMouldDetail"], "GROUTINGDAILYDETAILID"));
 
             Assert.Equal(ServiceResultStatus.Failed_NoResult, Logic.GetGroutingMouldBatchNo("GL01-01", Today, u10).Status);
         }

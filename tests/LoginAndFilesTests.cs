@@ -23,6 +23,8 @@ namespace PDAModuleLogic.Tests
         [InlineData("NONE", "U10", "pw10", LoginStatus.AccountNotFound, "帐套不存在")]
         [InlineData("ACC1", "U99", "pw10", LoginStatus.UserNotExsit, "该帐套不存在该用户")]
         [InlineData("ACC1", "U10", "pw20", LoginStatus.UserPasswordError, "用户密码不正确")]
+        [InlineData("ACC1", "U13", "pw13", LoginStatus.UserIsShudDone, "用户停用")]
+        [InlineData("ACC1", "U12", "pw12", LoginStatus.UserIsLocked, "用户被锁死")]
         [InlineData("ACC1", "U10", "pw10", LoginStatus.NOFIND_SERVER, "没有找到加服务器密锁")]
         public void LoginChecksAccountUserPasswordThenTheLicenceKey(string account, string user, string password, LoginStatus status, string message)
         {
@@ -36,6 +38,8 @@ namespace PDAModuleLogic.Tests
         [Fact]
         public void SavedImageIsReadBackWithItsSize()
         {
+            string current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
             MemoryStream upload = new MemoryStream();
             using (Bitmap bitmap = new Bitmap(24, 16))
             {
@@ -43,11 +47,22 @@ namespace PDAModuleLogic.Tests
             }
             upload.Position = 0;
 
-            string path = Logic.SaveImg(upload);
+            string path;
+            MemoryStream download = new MemoryStream();
+            try
+            {
+                path = Logic.SaveImg(upload);
+                Logic.GetImg(path).CopyTo(download);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+            }
+            download.Position = 0;
 
             Assert.StartsWith(Constant.SYSTEM_TEMP_PATH + "/", path);
             Assert.EndsWith(".jpg", path);
-            using (Image image = Image.FromStream(Logic.GetImg(path)))
+            using (Image image = Image.FromStream(download))
             {
                 Assert.Equal(new Size(24, 16), image.Size);
             }

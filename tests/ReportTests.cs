@@ -65,11 +65,9 @@ namespace PDAModuleLogic.Tests
             DateTime other = Day.AddDays(-10);
             RPT040104_SE se = new RPT040104_SE { RptSProcedureID = 3, CreateTimeStart = other, CreateTimeEnd = other.AddDays(1) };
 
-            // GROUPING SETS 含 () 时总计行总在，所以 NoDate/NoSearchResults 不会出现
-            ServiceResultEntity kiln = Logic.GetFP00002Data(u10, 3, "U10", other);
-            Assert.Equal(ServiceResultStatus.Success, kiln.Status);
-            Assert.Equal(new[] { "3|总计|" }, Rows(kiln.Data.Tables[0], "GID", "PROCEDURENAME", "PRODUCTION"));
-            Assert.Equal(new[] { "3|总计|" }, Rows(Logic.GetRPT040104SData(u10, se).Data.Tables[0], "GID", "KILNCODE", "OUTKILNCOUNT"));
+            Assert.Equal(ServiceResultStatus.NoDate, Logic.GetFP00002Data(u10, 3, "U10", other).Status);
+            Assert.Equal(ServiceResultStatus.NoSearchResults, Logic.GetRPT040104SData(u10, se).Status);
+            Assert.Empty(Logic.StatisticsCollectBarcode(7, TestDatabase.User(12, "U12")).Tables[0].Rows);
             Assert.Empty(Logic.GetPDARPT000001Data(u10, "U10", other, other.AddDays(1)).Data.Tables["rework"].Rows);
             Assert.Empty(Logic.GetPDARPT000002Data(u10, 3, "U10", other, other.AddDays(1)).Data.Tables[0].Rows);
             Assert.Empty(Logic.GetPDARPT000003Data(u10, "U10", other, other.AddDays(1)).Data.Tables["this"].Rows);

@@ -619,6 +619,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                             AND d.GROUTINGFLAG = '1' -- 注浆标识
                             AND d.SCRAPFLAG = '0'  -- 损坯标识
                             AND d.BARCODE is null
+                        ORDER BY d.GROUTINGMOULDCODE
                         ", sUser.AccountID, EscapeSqlText(groutingMouldCode), EscapeSqlText(groutingDay), ToSqlNumber(groutingBatchNo), EscapeSqlText(groutingDay), ToSqlNumber(groutingBatchNo));
                     DataTable tDt = tDBTransaction.GetSqlResultToDt(tSql);
                     

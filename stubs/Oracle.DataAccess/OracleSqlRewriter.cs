@@ -27,7 +27,24 @@ namespace Oracle.DataAccess.Client
             sql = Regex.Replace(sql, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", Options);
             sql = Regex.Replace(sql, @"^\s*(BEGIN\b.*\bEND);\s*$", "DO $$$$ $1 $$$$", Options);
             sql = Regex.Replace(sql, @"\s+AND\s+ROWNUM\s*=\s*1\s*\)", " LIMIT 1)", Options);
-            return AliasFromSubqueries(UnqualifyUpdateTargets(sql));
+            return AliasFromSubqueries(UnqualifyUpdateTargets(HideEmptyGrandTotals(sql)));
+        }
+
+        /// <summary>
+        /// Oracle 的 GROUP BY 无输入行时不返回行（含 ROLLUP/CUBE/GROUPING SETS 的总计行），PostgreSQL 返回总计行
+        /// </summary>
+        private static string HideEmptyGrandTotals(string sql)
+        {
+            MatchCollection groups = Regex.Matches(sql, @"\bGROUP\s+BY\s+(ROLLUP|CUBE|GROUPING\s+SETS)\s*\(", Options);
+            for (int m = groups.Count - 1; m >= 0; m--)
+            {
+                int close = ClosingParenthesis(sql, groups[m].Index + groups[m].Length - 1);
+                if (close > 0 && !Regex.IsMatch(sql.Substring(close + 1), @"^\s*(HAVING\b|,)", Options))
+                {
+                    sql = sql.Insert(close + 1, " HAVING count(*) > 0");
+                }
+            }
+            return sql;
         }
 
         /// <summary>
@@ -53,28 +70,37 @@ namespace Oracle.DataAccess.Client
             MatchCollection froms = Regex.Matches(sql, @"\bFROM\s*\(", Options);
             for (int m = froms.Count - 1; m >= 0; m--)
             {
-                int depth = 0;
-                for (int i = froms[m].Index + froms[m].Length - 1; i < sql.Length; i++)
+                int close = ClosingParenthesis(sql, froms[m].Index + froms[m].Length - 1);
+                if (close > 0 && Regex.IsMatch(sql.Substring(close + 1), @"^\s*($|\)|WHERE\b|GROUP\b|ORDER\b|UNION\b)", Options))
                 {
-                    if (sql[i] == '\'')
-                    {
-                        i = sql.IndexOf('\'', i + 1);
-                    }
-                    else if (sql[i] == '(')
-                    {
-                        depth++;
-                    }
-                    else if (sql[i] == ')' && --depth == 0)
-                    {
-                        if (Regex.IsMatch(sql.Substring(i + 1), @"^\s*($|\)|WHERE\b|GROUP\b|ORDER\b|UNION\b)", Options))
-                        {
-                            sql = sql.Insert(i + 1, " subquery" + m);
-                        }
-                        break;
-                    }
+                    sql = sql.Insert(close + 1, " subquery" + m);
                 }
             }
             return sql;
+        }
+
+        /// <summary>
+        /// open 处左括号对应的右括号位置（跳过字符串），没有时为 -1
+        /// </summary>
+        private static int ClosingParenthesis(string sql, int open)
+        {
+            int depth = 0;
+            for (int i = open; i < sql.Length; i++)
+            {
+                if (sql[i] == '\'')
+                {
+                    i = sql.IndexOf('\'', i + 1);
+                }
+                else if (sql[i] == '(')
+                {
+                    depth++;
+                }
+                else if (sql[i] == ')' && --depth == 0)
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         /// <summary>

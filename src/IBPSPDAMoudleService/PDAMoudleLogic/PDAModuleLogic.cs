@@ -388,7 +388,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     new OracleParameter(":NEWPRODUCTIONDATAID",OracleDbType.Int32,strProductionDataID,ParameterDirection.Input),
                     new OracleParameter(":USERID",OracleDbType.Int32,sUserInfo.UserID,ParameterDirection.Input),
                     new OracleParameter(":USERCODE",OracleDbType.Varchar2,sUserInfo.UserCode,ParameterDirection.Input),
-                    new OracleParameter(":USERNAME",OracleDbType.Varchar2,sUserInfo.UserCode,ParameterDirection.Input),
+                    new OracleParameter(":USERNAME",OracleDbType.Varchar2,sUserInfo.UserName,ParameterDirection.Input),
                     new OracleParameter(":CREATEUSERID",OracleDbType.Int32,sUserInfo.UserID,ParameterDirection.Input),
                     new OracleParameter(":UPDATEUSERID",OracleDbType.Int32,sUserInfo.UserID,ParameterDirection.Input),
                     new OracleParameter(":PRODUCTIONDATAID",OracleDbType.Int32,productionDataEntity.ProductionDataID,ParameterDirection.Input)

@@ -36,11 +36,10 @@ namespace Brisalin.IBOSS.PRD.Service.DKIBOSSPRDLogic
                     return result;
                 }
 
-                string sql = @"SELECT UserID, UserCode, UserName, Password, IsGroutingWorker
+                string sql = @"SELECT UserID, UserCode, UserName, Password, IsGroutingWorker, ValueFlag, IsLocked
   FROM TP_MST_User
  WHERE AccountID = :accountID
-   AND UserCode = :userCode
-   AND ValueFlag = '1'";
+   AND UserCode = :userCode";
                 DataTable user = connection.GetSqlResultToDt(sql, new IDataParameter[]
                 {
                     new OracleParameter(":accountID", OracleDbType.Int32, accountID, ParameterDirection.Input),
@@ -54,6 +53,16 @@ namespace Brisalin.IBOSS.PRD.Service.DKIBOSSPRDLogic
                 if (user.Rows[0]["Password"] + "" != requestEntity.Password + "")
                 {
                     result.LoginStatus = (int)LoginStatus.UserPasswordError;
+                    return result;
+                }
+                if (user.Rows[0]["ValueFlag"] + "" == "0")
+                {
+                    result.LoginStatus = (int)LoginStatus.UserIsShudDone;
+                    return result;
+                }
+                if (user.Rows[0]["IsLocked"] + "" == "1")
+                {
+                    result.LoginStatus = (int)LoginStatus.UserIsLocked;
                     return result;
                 }
 
@@ -70,7 +79,8 @@ namespace Brisalin.IBOSS.PRD.Service.DKIBOSSPRDLogic
                     UserID = Convert.ToInt32(user.Rows[0]["UserID"]),
                     UserCode = user.Rows[0]["UserCode"].ToString(),
                     UserName = user.Rows[0]["UserName"].ToString(),
-                    IsGroutingWorker = Convert.ToInt32(user.Rows[0]["IsGroutingWorker"])
+                    IsGroutingWorker = Convert.ToInt32(user.Rows[0]["IsGroutingWorker"]),
+                    SessionKey = Guid.NewGuid().ToString()
                 };
                 result.LoginStatus = (int)LoginStatus.Sucess;
                 return result;

@@ -343,9 +343,9 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             try
             {
 
-                if (!Directory.Exists(Constant.SYSTEM_TEMP_PATH))
+                if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + Constant.SYSTEM_TEMP_PATH))
                 {
-                    Directory.CreateDirectory(Constant.SYSTEM_TEMP_PATH);
+                    Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + Constant.SYSTEM_TEMP_PATH);
                 }
 
                 String url = Constant.SYSTEM_TEMP_PATH + "/" + Guid.NewGuid().ToString() + Constant.SYSTEM_IMAGE_FORMAT;
@@ -369,9 +369,10 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
         /// <returns>返回图片流</returns>
         public static Stream GetImg(string path)
         {
-            Image img = Image.FromFile(path);
+            Image img = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + path);
             MemoryStream bStream = new MemoryStream();
             img.Save(bStream, ImageFormat.Jpeg);
+            bStream.Position = 0;
             return bStream;
 
         }
