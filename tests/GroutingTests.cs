@@ -87,6 +87,13 @@ namespace PDAModuleLogic.Tests
             ServiceResultEntity saved = Logic.SetGroutingLineDetail(LineDetailJson(Today), u11);
             Assert.Equal(ServiceResultStatus.Failed_NoResult, saved.Status);
             Assert.Equal(0L, TestDatabase.Scalar("SELECT count(*) FROM tp_pm_groutingdaily WHERE groutingdate = CURRENT_DATE"));
+
+            // 自动生成的班次ID已被占用：班次配置失败，注浆不保存
+            TestDatabase.Execute("INSERT INTO tp_pc_classessetting (classessettingid, accountdate, userid, usercode, accountid) VALUES (1, '2026-11-30', 11, 'U11', 1)");
+            saved = Logic.SetGroutingLineDetail(LineDetailJson(Today), u10);
+            Assert.Equal("自动配置班次失败！", saved.Message);
+            Assert.Equal(ServiceResultStatus.Failed_NoResult, saved.Status);
+            Assert.Equal(0L, TestDatabase.Scalar("SELECT count(*) FROM tp_pm_groutingdaily WHERE groutingdate = CURRENT_DATE"));
         }
 
         [Fact]

@@ -57,6 +57,9 @@ namespace PDAModuleLogic.Tests
             RPT040104_SE se = new RPT040104_SE { RptSProcedureID = 3, CreateTimeStart = Day, CreateTimeEnd = Day.AddDays(1) };
             Assert.Equal(new[] { "0|K01|坐便器|2|50.00%", "1|合计||2|50.00%", "3|总计||2|50.00%" },
                 Rows(Logic.GetRPT040104SData(u10, se).Data.Tables[0], "GID", "KILNCODE", "SUBGOODSTYPECODE", "OUTKILNCOUNT", "GOODPERCENT"));
+            se.CreateTimeStart = null;
+            Assert.Equal(new[] { "0|K01|坐便器|2|50.00%", "1|合计||2|50.00%", "3|总计||2|50.00%" },
+                Rows(Logic.GetRPT040104SData(u10, se).Data.Tables[0], "GID", "KILNCODE", "SUBGOODSTYPECODE", "OUTKILNCOUNT", "GOODPERCENT"));
         }
 
         [Fact]

@@ -160,7 +160,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     }
                     catch
                     {
-                        tResult.Status = ServiceResultStatus.Succeed;
+                        tResult.Status = ServiceResultStatus.Failed_NoResult;
                         tResult.Message = "自动配置班次失败！";
                     }
                 }

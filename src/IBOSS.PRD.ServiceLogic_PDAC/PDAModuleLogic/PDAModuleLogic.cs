@@ -425,7 +425,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 "                                     where pd.valueflag = '1'\n" +
                 "                                       and pd.AccountID = :AccountID\n" +
                 "                                       and length(pd.kilncarbatchno) > 0\n" +
-                "                                       AND pd.createtime >= :CreateTimeStart\n" +
+                (se.CreateTimeStart.HasValue ? "                                       AND pd.createtime >= :CreateTimeStart\n" : "") +
                 "                                       and pd.modeltype = -1) kcbc\n" +
                 "                             where kcbc.dataid = 1) glt\n" +
                 "                    on pdbc.kilncarbatchno = glt.kilncarbatchno\n" +

@@ -349,7 +349,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 }
 
                 String url = Constant.SYSTEM_TEMP_PATH + "/" + Guid.NewGuid().ToString() + Constant.SYSTEM_IMAGE_FORMAT;
-                Image img = Image.FromStream(mageStream);
+                using Image img = Image.FromStream(mageStream);
                 img.Save(AppDomain.CurrentDomain.BaseDirectory + url);
                 return url;
             }
@@ -369,7 +369,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
         /// <returns>返回图片流</returns>
         public static Stream GetImg(string path)
         {
-            Image img = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + path);
+            using Image img = Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + path);
             MemoryStream bStream = new MemoryStream();
             img.Save(bStream, ImageFormat.Jpeg);
             bStream.Position = 0;

@@ -388,7 +388,8 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                             SET 
                                 BARCODE = null
                             WHERE 
-	                        ACCOUNTID = {0} 
+	                        VALUEFLAG = '1' 
+	                        AND ACCOUNTID = {0} 
 	                        AND GROUTINGLINECODE = :groutingLineCode 
 	                        AND GROUTINGDATE = TO_DATE(:groutingDay, 'yyyy-mm-dd') 
 	                        AND GROUTINGBATCHNO = :groutingBatchNo
