@@ -76,8 +76,7 @@ namespace PDAModuleLogic.Tests
             Assert.Equal(ServiceResultStatus.Abnormal, Logic.UnBindGroutingLineBarCode("GL01", "2026-11-30", "3", u10).Status);
             Assert.Equal("B1001", Detail(1001, "barcode"));
 
-            TestDatabase.Execute("UPDATE tp_pm_groutingdailydetail SET beginningflag = 0 WHERE groutingdailydetailid = 1002");
-            TestDatabase.Execute("UPDATE tp_pm_groutingdailydetail SET valueflag = 0, barcode = 'B1002' WHERE groutingdailydetailid = 1002");
+            TestDatabase.Execute("UPDATE tp_pm_groutingdailydetail SET beginningflag = 0, valueflag = 0, barcode = 'B1002' WHERE groutingdailydetailid = 1002");
             Assert.Equal(ServiceResultStatus.Normal, Logic.UnBindGroutingLineBarCode("GL01", "2026-11-30", "3", u10).Status);
             Assert.Equal(System.DBNull.Value, Detail(1001, "barcode"));
             Assert.Equal("B1002", Detail(1002, "barcode"));

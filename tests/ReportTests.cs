@@ -54,12 +54,13 @@ namespace PDAModuleLogic.Tests
             Assert.Equal(new[] { "出窑检验|修坯|G001|1" }, Rows(scrap.Tables["this"], "SPPNAME", "RPPNAME", "GOODSCODE", "SCOUNT"));
             Assert.Equal(new[] { "出窑检验||G001|1" }, Rows(scrap.Tables["next"], "SPPNAME", "RPPNAME", "GOODSCODE", "SCOUNT"));
 
-            RPT040104_SE se = new RPT040104_SE { RptSProcedureID = 3, CreateTimeStart = Day, CreateTimeEnd = Day.AddDays(1) };
-            Assert.Equal(new[] { "0|K01|坐便器|2|50.00%", "1|合计||2|50.00%", "3|总计||2|50.00%" },
-                Rows(Logic.GetRPT040104SData(u10, se).Data.Tables[0], "GID", "KILNCODE", "SUBGOODSTYPECODE", "OUTKILNCOUNT", "GOODPERCENT"));
-            se.CreateTimeStart = null;
-            Assert.Equal(new[] { "0|K01|坐便器|2|50.00%", "1|合计||2|50.00%", "3|总计||2|50.00%" },
-                Rows(Logic.GetRPT040104SData(u10, se).Data.Tables[0], "GID", "KILNCODE", "SUBGOODSTYPECODE", "OUTKILNCOUNT", "GOODPERCENT"));
+            // 无开始时间时同样统计
+            foreach (DateTime? start in new DateTime?[] { Day, null })
+            {
+                RPT040104_SE se = new RPT040104_SE { RptSProcedureID = 3, CreateTimeStart = start, CreateTimeEnd = Day.AddDays(1) };
+                Assert.Equal(new[] { "0|K01|坐便器|2|50.00%", "1|合计||2|50.00%", "3|总计||2|50.00%" },
+                    Rows(Logic.GetRPT040104SData(u10, se).Data.Tables[0], "GID", "KILNCODE", "SUBGOODSTYPECODE", "OUTKILNCOUNT", "GOODPERCENT"));
+            }
         }
 
         [Fact]
