@@ -66,12 +66,12 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 	                        SETTINGCODE = 'S_PM_023'
                             AND ACCOUNTID = {0}
                     ", sUser.AccountID);
-                    int iDateContraint = Convert.ToInt32(iDBTransaction.GetSqlResultToStr(sSQLCommand, null));
-                    if (iDateContraint != 0)
+                    int iDateConstraint = Convert.ToInt32(iDBTransaction.GetSqlResultToStr(sSQLCommand, null));
+                    if (iDateConstraint != 0)
                     {
                         DateTime dGroutingDate = Convert.ToDateTime(groutingDate);
                         DateTime dToday = DateTime.Now.Date;
-                        DateTime dMinDay = dToday.AddDays(1 - iDateContraint);
+                        DateTime dMinDay = dToday.AddDays(1 - iDateConstraint);
                         if (dGroutingDate < dMinDay || dGroutingDate > dToday)
                         {
                             oResult.Status = ServiceResultStatus.Fail;

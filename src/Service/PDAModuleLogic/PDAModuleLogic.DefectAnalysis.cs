@@ -102,7 +102,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     {
                         foreach (DataRow dataRow in dsResult.Tables[0].Rows)
                         {
-                            PDADefectDataDetail pdaDefectDataDetai = DataConvert.DataRowConvertToObject<PDADefectDataDetail>(dataRow);
+                            PDADefectDataDetail pdaDefectDataDetail = DataConvert.DataRowConvertToObject<PDADefectDataDetail>(dataRow);
 
                             sql = @"SELECT D.PRODUCTIONDEFECTID,
                                            D.DEFECTID,
@@ -136,10 +136,10 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                                AND PD.PRODUCTIONDATAID = :PRODUCTIONDATAID";
 
                             parameter = new OracleParameter[] {
-                                new OracleParameter(":PRODUCTIONDATAID", OracleDbType.NVarchar2, pdaDefectDataDetai.ProductionDataID, ParameterDirection.Input)
+                                new OracleParameter(":PRODUCTIONDATAID", OracleDbType.NVarchar2, pdaDefectDataDetail.ProductionDataID, ParameterDirection.Input)
                             };
                             DataTable dataTable = oracleServiceConn.GetSqlResultToDt(sql, parameter);
-                            pdaDefectDataDetai.ProductionDefects = DataConvert.TableConvertToObject<PDADefectEntity>(dataTable);
+                            pdaDefectDataDetail.ProductionDefects = DataConvert.TableConvertToObject<PDADefectEntity>(dataTable);
 
                             if (dataTable != null && dataTable.Rows.Count > 0)
                             {
@@ -163,12 +163,12 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                                     parameter = new OracleParameter[] {
                                         new OracleParameter(":PRODUCTIONDEFECTID", OracleDbType.Int32, productionDefectID, ParameterDirection.Input)
                                         };
-                                    DataTable drPath = oracleServiceConn.GetSqlResultToDt(sql, parameter);
-                                    pdaDefectDataDetai.ProductionDefects[i].DefectResponsibles = DataConvert.TableConvertToObject<DefectResponsibleEntity>(drPath);
+                                    DataTable dtResponsible = oracleServiceConn.GetSqlResultToDt(sql, parameter);
+                                    pdaDefectDataDetail.ProductionDefects[i].DefectResponsibles = DataConvert.TableConvertToObject<DefectResponsibleEntity>(dtResponsible);
                                 }
 
                             }
-                            pdaDefectData.PDADefectDataDetailList.Add(pdaDefectDataDetai);
+                            pdaDefectData.PDADefectDataDetailList.Add(pdaDefectDataDetail);
                         }
                         result.Status = Constant.ServiceResultStatus.Success;
                         result.Message = "条码【" + barcode + "】,查询成功";
@@ -221,10 +221,10 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                                 WHERE PD.VALUEFLAG = '1'
                                   AND PD.PRODUCTIONDATAID = :PRODUCTIONDATAID";
 
-                OracleParameter[] paramerter = new OracleParameter[] {
+                OracleParameter[] parameter = new OracleParameter[] {
                     new OracleParameter(":PRODUCTIONDATAID",OracleDbType.Int32,productionDataEntity.ProductionDataID,ParameterDirection.Input)
                 };
-                DataSet dsPD = oracleTrConn.GetSqlResultToDs(sql, paramerter);
+                DataSet dsPD = oracleTrConn.GetSqlResultToDs(sql, parameter);
                 if (dsPD == null || dsPD.Tables.Count == 0 || dsPD.Tables[0].Rows.Count == 0)
                 {
                     resultEntity.Status = Constant.ServiceResultStatus.Failure;
@@ -234,8 +234,8 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 
                 sql = "SELECT SEQ_PM_PRODUCTIONDATA_ID.NEXTVAL FROM DUAL";
                 string results = oracleTrConn.GetSqlResultToStr(sql, null);
-                int strProductionDataID = 0;
-                if (string.IsNullOrEmpty(results) || !int.TryParse(results, out strProductionDataID))
+                int newProductionDataID = 0;
+                if (string.IsNullOrEmpty(results) || !int.TryParse(results, out newProductionDataID))
                 {
                     resultEntity.Status = Constant.ServiceResultStatus.Failure;
                     resultEntity.Message = string.Format(Messages.MSG_CMN_W001, "条码", "保存");
@@ -384,8 +384,8 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                    WHERE VALUEFLAG = '1'
                      AND PRODUCTIONDATAID = :PRODUCTIONDATAID";
 
-                paramerter = new OracleParameter[] {
-                    new OracleParameter(":NEWPRODUCTIONDATAID",OracleDbType.Int32,strProductionDataID,ParameterDirection.Input),
+                parameter = new OracleParameter[] {
+                    new OracleParameter(":NEWPRODUCTIONDATAID",OracleDbType.Int32,newProductionDataID,ParameterDirection.Input),
                     new OracleParameter(":USERID",OracleDbType.Int32,sUserInfo.UserID,ParameterDirection.Input),
                     new OracleParameter(":USERCODE",OracleDbType.Varchar2,sUserInfo.UserCode,ParameterDirection.Input),
                     new OracleParameter(":USERNAME",OracleDbType.Varchar2,sUserInfo.UserName,ParameterDirection.Input),
@@ -393,7 +393,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     new OracleParameter(":UPDATEUSERID",OracleDbType.Int32,sUserInfo.UserID,ParameterDirection.Input),
                     new OracleParameter(":PRODUCTIONDATAID",OracleDbType.Int32,productionDataEntity.ProductionDataID,ParameterDirection.Input)
                 };
-                    count = oracleTrConn.ExecuteNonQuery(sql, paramerter);
+                    count = oracleTrConn.ExecuteNonQuery(sql, parameter);
 
                 //验证新增的是否成功和获取成功的数据对象
                 sql = @"SELECT *
@@ -401,10 +401,10 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                      WHERE PD.VALUEFLAG = '1'
                        AND PD.PRODUCTIONDATAID = :PRODUCTIONDATAID";
 
-                paramerter = new OracleParameter[] {
-                        new OracleParameter(":PRODUCTIONDATAID",OracleDbType.Int32,strProductionDataID,ParameterDirection.Input)
+                parameter = new OracleParameter[] {
+                        new OracleParameter(":PRODUCTIONDATAID",OracleDbType.Int32,newProductionDataID,ParameterDirection.Input)
                 };
-                DataTable dtProductionData = oracleTrConn.GetSqlResultToDt(sql, paramerter);
+                DataTable dtProductionData = oracleTrConn.GetSqlResultToDt(sql, parameter);
                 ProductionDataEntity newProductionDataEntity;
                 if (dtProductionData != null && dtProductionData.Rows.Count > 0)
                 {
@@ -424,16 +424,16 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                    SET VALUEFLAG = '0'
                  WHERE PRODUCTIONDATAID = :PRODUCTIONDATAID";
 
-                paramerter = new OracleParameter[] {
+                parameter = new OracleParameter[] {
                         new OracleParameter(":PRODUCTIONDATAID",OracleDbType.Int32,productionDataEntity.ProductionDataID,ParameterDirection.Input)
                     };
-                count += oracleTrConn.ExecuteNonQuery(sql, paramerter);
+                count += oracleTrConn.ExecuteNonQuery(sql, parameter);
 
                 //缺陷信息失效
                 sql = @"UPDATE TP_PM_DEFECT
                    SET VALUEFLAG = '0'
                  WHERE PRODUCTIONDATAID = :PRODUCTIONDATAID";
-                count += oracleTrConn.ExecuteNonQuery(sql, paramerter);
+                count += oracleTrConn.ExecuteNonQuery(sql, parameter);
 
                 sql = @"UPDATE TP_PM_DEFECTRESPONSIBLE A
                    SET A.VALUEFLAG = '0'
@@ -441,22 +441,22 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                        (SELECT PRODUCTIONDEFECTID
                           FROM TP_PM_DEFECT
                          WHERE PRODUCTIONDATAID = :PRODUCTIONDATAID)";
-                count += oracleTrConn.ExecuteNonQuery(sql, paramerter);
+                count += oracleTrConn.ExecuteNonQuery(sql, parameter);
                 #endregion
 
                 #region 新增新的缺陷信息
                 if (productionDataEntity.ProductionDefects != null)
                 {
-                    ProcedureEntity PDlistProcedure = GetProcedurByID(oracleTrConn, productionDataEntity.ProcedureID);
+                    ProcedureEntity procedure = GetProcedureByID(oracleTrConn, productionDataEntity.ProcedureID);
                     sql = @"SELECT PRODUCTIONDEFECTID
       FROM TP_PM_DEFECT
      WHERE PRODUCTIONDATAID = :PRODUCTIONDATAID
      ORDER BY PRODUCTIONDEFECTID DESC";
 
-                    paramerter = new OracleParameter[] {
+                    parameter = new OracleParameter[] {
                                 new OracleParameter(":PRODUCTIONDATAID",OracleDbType.Int32,productionDataEntity.ProductionDataID,ParameterDirection.Input)
                             };
-                    string productDefectID = oracleTrConn.GetSqlResultToStr(sql, paramerter);
+                    string productDefectID = oracleTrConn.GetSqlResultToStr(sql, parameter);
                     int productionDefectID = 0;
                     if (!string.IsNullOrEmpty(productDefectID))
                     {
@@ -464,14 +464,14 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     }
                     foreach (ProductionDefectEntity productionDefect in productionDataEntity.ProductionDefects)
                     {
-                        productionDefect.ProductionDataID = strProductionDataID;
+                        productionDefect.ProductionDataID = newProductionDataID;
                         productionDefect.BarCode = newProductionDataEntity.Barcode;
-                        productionDefect.ProductionLineID = PDlistProcedure.ProductionLineID;
-                        productionDefect.ProductionLineCode = PDlistProcedure.ProductionlineCode;
-                        productionDefect.ProductionLineName = PDlistProcedure.ProductionlineName;
-                        productionDefect.ProcedureID = PDlistProcedure.ProcedureID;
-                        productionDefect.ProcedureCode = PDlistProcedure.ProcedureCode;
-                        productionDefect.ProcedureName = PDlistProcedure.ProcedureName;
+                        productionDefect.ProductionLineID = procedure.ProductionLineID;
+                        productionDefect.ProductionLineCode = procedure.ProductionlineCode;
+                        productionDefect.ProductionLineName = procedure.ProductionlineName;
+                        productionDefect.ProcedureID = procedure.ProcedureID;
+                        productionDefect.ProcedureCode = procedure.ProcedureCode;
+                        productionDefect.ProcedureName = procedure.ProcedureName;
                         productionDefect.UserID = newProductionDataEntity.UserID;
                         productionDefect.UserCode = newProductionDataEntity.UserCode;
                         productionDefect.UserName = newProductionDataEntity.UserName;
@@ -526,9 +526,9 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
         /// <param name="oracleTrConn"></param>
         /// <param name="procedureID">工序ID</param>
         /// <returns></returns>
-        private static ProcedureEntity GetProcedurByID(IDBTransaction oracleTrConn, int procedureID)
+        private static ProcedureEntity GetProcedureByID(IDBTransaction oracleTrConn, int procedureID)
         {
-            ProcedureEntity PDlistProcedure = new ProcedureEntity();
+            ProcedureEntity procedure = new ProcedureEntity();
 
             string procedureName = "pro_pm_searchProcedurbyID";
             IDataParameter[] procedureParams;
@@ -543,8 +543,8 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
                     DataRow dr = ds.Tables[0].Rows[0];
-                    PDlistProcedure = DataConvert.DataRowConvertToObject<ProcedureEntity>(dr);
-                    return PDlistProcedure;
+                    procedure = DataConvert.DataRowConvertToObject<ProcedureEntity>(dr);
+                    return procedure;
                 }
                 else
                 {

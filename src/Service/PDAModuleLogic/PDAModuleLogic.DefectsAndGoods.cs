@@ -485,14 +485,14 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     dtUser.TableName = "GroutingLineUser";
                     result.Data.Tables.Add(dtUser);
 
-                    bool isExsit = false;
+                    bool isExist = false;
                     for (int i = 0; i < dtUser.Rows.Count; i++)
                     {
                         if (dtUser.Rows[i]["USERCODE"].ToString() == sUser.UserCode)
-                            isExsit = true;
+                            isExist = true;
                     }
 
-                    if (dtUser.Rows.Count == 0 || !isExsit)
+                    if (dtUser.Rows.Count == 0 || !isExist)
                     {
                         result.Status = Constant.ServiceResultStatus.Other;
                         result.Message = "成型线不包含当前生产工号！";

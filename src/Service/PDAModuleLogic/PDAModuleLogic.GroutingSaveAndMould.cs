@@ -26,7 +26,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             String tSql = "";
 
             int tGroutingLineCount = -1;
-            int tClassesSettingCount = -1;
+            int tClassesSettingID = -1;
 
             try
             {
@@ -78,8 +78,8 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 	                        AND ACCOUNTDATE = DATE '{1}'
 	                        AND USERCODE = '{2}'
                         ", sUser.AccountID, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), EscapeSqlText(sUser.UserCode));
-                    tClassesSettingCount = Convert.ToInt32(tDBTransaction.GetSqlResultToStr(tSql));
-                    if (tClassesSettingCount > 0)
+                    tClassesSettingID = Convert.ToInt32(tDBTransaction.GetSqlResultToStr(tSql));
+                    if (tClassesSettingID > 0)
                     {
                         tResult.Status = ServiceResultStatus.Succeed;
                         tResult.Message = "操作成功！";
@@ -92,12 +92,12 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 }
 
                 //如果当前人员没有班次配置 自动生成班次配置
-                if (tClassesSettingCount == 0)
+                if (tClassesSettingID == 0)
                 {
                     //获取班次ID
                     try
                     {
-                        tClassesSettingCount = Convert.ToInt32(tDBTransaction.GetSqlResultToStr("SELECT SEQ_PC_ClASSESSETTING_ID.NEXTVAL FROM DUAL"));
+                        tClassesSettingID = Convert.ToInt32(tDBTransaction.GetSqlResultToStr("SELECT SEQ_PC_ClASSESSETTING_ID.NEXTVAL FROM DUAL"));
 
 
                         tSql = "BEGIN";
@@ -119,7 +119,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 		                            {5},--CREATEUSERID
 		                            {6} --UPDATEUSERID
 	                            );
-                         ", tClassesSettingCount, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), sUser.UserID, EscapeSqlText(sUser.UserCode), sUser.AccountID, sUser.UserID, sUser.UserID);
+                         ", tClassesSettingID, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), sUser.UserID, EscapeSqlText(sUser.UserCode), sUser.AccountID, sUser.UserID, sUser.UserID);
 
                         //插入班次明细表
                         tSql += string.Format(@"
@@ -149,7 +149,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                             WHERE
 	                            s.USERID = {8}
                             ;
-                        ", tClassesSettingCount, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), sUser.UserID, EscapeSqlText(sUser.UserCode), sUser.AccountID, sUser.UserID, sUser.UserID, sUser.UserID, sUser.UserID);
+                        ", tClassesSettingID, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), sUser.UserID, EscapeSqlText(sUser.UserCode), sUser.AccountID, sUser.UserID, sUser.UserID, sUser.UserID, sUser.UserID);
 
 
                         tSql += "END;";
@@ -211,7 +211,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                             WHERE
 	                            GROUTINGLINECODE = '{9}' --成型线号
                             ;
-                        ", tGroutingDailyID, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), sUser.UserID, sUser.AccountID, sUser.UserID, sUser.UserID, EscapeSqlText(sUser.UserCode), tClassesSettingCount, i, EscapeSqlText(tGroutingData["GROUTINGLINECODE"].ToString()));
+                        ", tGroutingDailyID, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), sUser.UserID, sUser.AccountID, sUser.UserID, sUser.UserID, EscapeSqlText(sUser.UserCode), tClassesSettingID, i, EscapeSqlText(tGroutingData["GROUTINGLINECODE"].ToString()));
 
                             JArray tGroutingLineDetail = JArray.Parse(tGroutingData["GROUTINGLINEDETAIL"].ToString());
                             for (int j = 0; j < tGroutingLineDetail.Count; j++)
@@ -280,7 +280,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
 	                                AND l.GROUTINGLINECODE = '{12}' --成型线号
                                     AND d.GROUTINGMOULDCODE = '{13}'
                                 ;
-                            ", tGroutingDailyID, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), EscapeSqlText(tGroutingLineDetail[j]["GROUTINGFLAG"].ToString()), ToSqlNumber(tGroutingLineDetail[j]["NOGROUTINGRREASON"].ToString()),sUser.AccountID, sUser.UserID, sUser.UserID,sUser.UserID, EscapeSqlText(sUser.UserCode), tClassesSettingCount, i, sUser.AccountID, EscapeSqlText(tGroutingData["GROUTINGLINECODE"].ToString()),EscapeSqlText(tGroutingLineDetail[j]["GROUTINGMOULDCODE"].ToString()));
+                            ", tGroutingDailyID, EscapeSqlText(tGroutingData["GROUTINGDATE"].ToString()), EscapeSqlText(tGroutingLineDetail[j]["GROUTINGFLAG"].ToString()), ToSqlNumber(tGroutingLineDetail[j]["NOGROUTINGRREASON"].ToString()),sUser.AccountID, sUser.UserID, sUser.UserID,sUser.UserID, EscapeSqlText(sUser.UserCode), tClassesSettingID, i, sUser.AccountID, EscapeSqlText(tGroutingData["GROUTINGLINECODE"].ToString()),EscapeSqlText(tGroutingLineDetail[j]["GROUTINGMOULDCODE"].ToString()));
                             }
                         }
 

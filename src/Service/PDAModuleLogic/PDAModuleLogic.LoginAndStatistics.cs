@@ -336,9 +336,9 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
         /// <summary>
         /// 保存APP图片
         /// </summary>
-        /// <param name="mageStream">APP图片</param>
+        /// <param name="imageStream">APP图片</param>
         /// <returns>服务器保存路径</returns>
-        public static String SaveImg(Stream mageStream)
+        public static String SaveImg(Stream imageStream)
         {
             try
             {
@@ -349,7 +349,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 }
 
                 String url = Constant.SYSTEM_TEMP_PATH + "/" + Guid.NewGuid().ToString() + Constant.SYSTEM_IMAGE_FORMAT;
-                using Image img = Image.FromStream(mageStream);
+                using Image img = Image.FromStream(imageStream);
                 img.Save(AppDomain.CurrentDomain.BaseDirectory + url);
                 return url;
             }

@@ -251,14 +251,14 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     new OracleParameter (":lineCode", OracleDbType.Varchar2, groutingLineCode, ParameterDirection.Input)
                 };
 
-                var dtCase = connection.GetSqlResultToDt(sql, parms);
+                var dtGroutingLine = connection.GetSqlResultToDt(sql, parms);
 
-                if (dtCase == null || dtCase.Rows.Count == 0)
+                if (dtGroutingLine == null || dtGroutingLine.Rows.Count == 0)
                 { return null; }
 
                 if (!groutingLineID.HasValue)
                 {
-                    groutingLineID = Convert.ToInt32(dtCase.Rows[0]["groutinglineid"]);
+                    groutingLineID = Convert.ToInt32(dtGroutingLine.Rows[0]["groutinglineid"]);
                 }
 
                 sql = @"SELECT gld.groutinglinedetailid  GLineDetailID
@@ -296,15 +296,15 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     new OracleParameter (":lineID", OracleDbType.Int32, groutingLineID, ParameterDirection.Input)
                 };
 
-                var dtCase2 = connection.GetSqlResultToDt(sql, parms);
+                var dtGMould = connection.GetSqlResultToDt(sql, parms);
 
                 var dsResult = new DataSet();
 
-                dtCase.TableName = "GroutingLineInfo";
-                dtCase2.TableName = "GMouldInfo";
+                dtGroutingLine.TableName = "GroutingLineInfo";
+                dtGMould.TableName = "GMouldInfo";
 
-                dsResult.Tables.Add(dtCase);
-                dsResult.Tables.Add(dtCase2);
+                dsResult.Tables.Add(dtGroutingLine);
+                dsResult.Tables.Add(dtGMould);
 
                 return dsResult;
 

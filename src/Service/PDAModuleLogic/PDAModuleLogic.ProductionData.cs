@@ -27,12 +27,12 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             IDBConnection connection = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
             try
             {
-                string Value = string.Empty;
+                string sql = string.Empty;
                 OracleParameter[] param = null;
                 //状态设置1为查询所有，0为查询有效数据
                 if (Pvalue.ToString() == (1).ToString())
                 {
-                    Value = @"Select DictionaryID,DictionaryType,DictionaryValue,DisplayNo,
+                    sql = @"Select DictionaryID,DictionaryType,DictionaryValue,DisplayNo,
                              Remarks,AccountID,ValueFlag,CreateTime,CreateUserID,UpdateTime,UpdateUserID,
                              OPTimeStamp from TP_MST_DataDictionary where DictionaryType = :DictionaryType and AccountID = :AccountID";
                     param = new OracleParameter[] { new OracleParameter(":AccountID", sUserInfo.AccountID), 
@@ -41,7 +41,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 }
                 else if (Pvalue.ToString() == (0).ToString())
                 {
-                    Value = @"Select DictionaryID,DictionaryType,DictionaryValue,DisplayNo,
+                    sql = @"Select DictionaryID,DictionaryType,DictionaryValue,DisplayNo,
                              Remarks,AccountID,ValueFlag,CreateTime,CreateUserID,UpdateTime,UpdateUserID,
                              OPTimeStamp from TP_MST_DataDictionary where valueflag = :valueflag and DictionaryType = :DictionaryType and AccountID = :AccountID";
 
@@ -51,7 +51,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                                                    };
                 }
                 connection.Open();
-                DataSet ds = connection.GetSqlResultToDs(Value, param);
+                DataSet ds = connection.GetSqlResultToDs(sql, param);
                 connection.Close();
                 return ds;
             }
@@ -243,17 +243,17 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 productionData.Tables[0].TableName = "TP_PM_ProductionData";
                 DataSet defectData = connection.GetSqlResultToDs(defectDataSql, param);
                 defectData.Tables[0].TableName = "TP_PM_Defect";
-                DataSet defectRresponsible = connection.GetSqlResultToDs(defectResSql, param);
-                defectRresponsible.Tables[0].TableName = "TP_PM_DefectResponsible";
+                DataSet defectResponsible = connection.GetSqlResultToDs(defectResSql, param);
+                defectResponsible.Tables[0].TableName = "TP_PM_DefectResponsible";
                 DataSet defectImage = connection.GetSqlResultToDs(defectImgSql, param);
                 defectImage.Tables[0].TableName = "TP_PM_DefectImage";
-                DataSet defectMissRresponsible = connection.GetSqlResultToDs(defectMissResSql, param);
-                defectMissRresponsible.Tables[0].TableName = "TP_PM_DefectMissedResponsible";
+                DataSet defectMissResponsible = connection.GetSqlResultToDs(defectMissResSql, param);
+                defectMissResponsible.Tables[0].TableName = "TP_PM_DefectMissedResponsible";
                 returnData.Tables.Add(productionData.Tables[0].Copy());
                 returnData.Tables.Add(defectData.Tables[0].Copy());
-                returnData.Tables.Add(defectRresponsible.Tables[0].Copy());
+                returnData.Tables.Add(defectResponsible.Tables[0].Copy());
                 returnData.Tables.Add(defectImage.Tables[0].Copy());
-                returnData.Tables.Add(defectMissRresponsible.Tables[0].Copy());
+                returnData.Tables.Add(defectMissResponsible.Tables[0].Copy());
                 return returnData;
             }
             catch (Exception ex)
@@ -471,14 +471,14 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 OracleParameter[] param = new OracleParameter[]{
                    new OracleParameter(":Barcode",OracleDbType.NVarchar2,BarCode,ParameterDirection.Input)
                    };
-                DataTable isInPro = connection.GetSqlResultToDt(sb.ToString(), param);
+                DataTable inProductionData = connection.GetSqlResultToDt(sb.ToString(), param);
 
                 //没有在制记录查询成品表
-                if (isInPro != null)
+                if (inProductionData != null)
                 {
-                    if (isInPro.Rows.Count > 0)
+                    if (inProductionData.Rows.Count > 0)
                     {
-                        returnSet.Tables.Add(isInPro);
+                        returnSet.Tables.Add(inProductionData);
                     }
                     else
                     {
@@ -486,10 +486,10 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                         sb.Append("Select fp.*,2 as endmode from TP_PM_FinishedProduct fp ");
                         sb.Append(" where fp.Barcode=:Barcode and fp.ValueFlag=1");
 
-                        DataTable isFinPro = connection.GetSqlResultToDt(sb.ToString(), param);
-                        if (isFinPro != null)
+                        DataTable finishedProductData = connection.GetSqlResultToDt(sb.ToString(), param);
+                        if (finishedProductData != null)
                         {
-                            returnSet.Tables.Add(isFinPro);
+                            returnSet.Tables.Add(finishedProductData);
                         }
                     }
                 }
@@ -501,15 +501,15 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 //增加系统参数：S_PM_015 是否统计重出品工序资料
                 //当取消统计重出品工序资料时，过滤重出品工序资料
                 DataSet dsSetting = CommonModuleLogic.CommonModuleLogic.GetSysSettingBySettingType("S_PM_015", sUserInfo);
-                string setttingValue = null;
+                string settingValue = null;
                 if (dsSetting != null && dsSetting.Tables.Count > 0 && dsSetting.Tables[0].Rows.Count > 0)
                 {
-                    setttingValue = dsSetting.Tables[0].Rows[0]["SettingValue"].ToString();
+                    settingValue = dsSetting.Tables[0].Rows[0]["SettingValue"].ToString();
                 }
 
                 sb.Clear();
                 sb.Append("Select ProductionDataID,ProcedureID,ProcedureName,ProcedureCode from TP_PM_ProductionDataIn where Barcode=:Barcode and ValueFlag=1 ");
-                if ("0" == setttingValue)
+                if ("0" == settingValue)
                 {
                     sb.Append(" and MODELTYPE <> 5"); //0 = 否
                 }

@@ -239,7 +239,7 @@ select qdgroup.gid,
                 #endregion
 
                 #region 1返工统计
-                string relesseSql = @"SELECT p.procedurename, op.procedurename overprocedurename, sc.goodscode, COUNT(sc.semicheckid) reworkcount
+                string reworkSql = @"SELECT p.procedurename, op.procedurename overprocedurename, sc.goodscode, COUNT(sc.semicheckid) reworkcount
   FROM TP_PM_SemiCheck sc
  INNER JOIN tp_pc_procedure p
     ON p.procedureid = sc.ReworkProcedureID
@@ -254,15 +254,15 @@ select qdgroup.gid,
    AND (:dateend IS NULL OR sc.semichecktime <= :dateend)
  GROUP BY p.procedurename, op.procedurename, p.displayno, sc.goodscode, sc.goodsid
  ORDER BY p.displayno, sc.goodscode";
-                DataTable relesseDt = dbConn.GetSqlResultToDt(relesseSql, parameterlist.ToArray());
+                DataTable reworkDt = dbConn.GetSqlResultToDt(reworkSql, parameterlist.ToArray());
                 ServiceResultEntity result = new ServiceResultEntity();
-                relesseDt.TableName = "rework";
+                reworkDt.TableName = "rework";
                 result.Data = new DataSet();
-                result.Data.Tables.Add(relesseDt);
+                result.Data.Tables.Add(reworkDt);
                 #endregion
 
                 #region 2已去向
-                string renotsql = @"SELECT p.procedurename, op.procedurename overprocedurename
+                string reSemiCheckSql = @"SELECT p.procedurename, op.procedurename overprocedurename
       ,sc.goodscode
       ,SUM(decode(sc.ReSemiCheckType, 1, 1, 0)) qcount
       ,SUM(decode(sc.ReSemiCheckType, 2, 1, 0)) unqcount
@@ -281,13 +281,13 @@ select qdgroup.gid,
    AND (:dateend IS NULL OR sc.semichecktime <= :dateend)
  GROUP BY p.procedurename, op.procedurename, p.displayno, sc.goodscode
  ORDER BY p.displayno, sc.goodscode";
-                DataTable renotdt = dbConn.GetSqlResultToDt(renotsql, parameterlist.ToArray());
-                renotdt.TableName = "ReSemiCheck";
-                result.Data.Tables.Add(renotdt);
+                DataTable reSemiCheckDt = dbConn.GetSqlResultToDt(reSemiCheckSql, parameterlist.ToArray());
+                reSemiCheckDt.TableName = "ReSemiCheck";
+                result.Data.Tables.Add(reSemiCheckDt);
                 #endregion
 
                 #region 3未去向
-                string renosql = @"SELECT p.procedurename, op.procedurename overprocedurename
+                string noReSemiCheckSql = @"SELECT p.procedurename, op.procedurename overprocedurename
       ,sc.goodscode
       ,COUNT(sc.semicheckid) renocountsum
   FROM TP_PM_SemiCheck sc
@@ -306,9 +306,9 @@ select qdgroup.gid,
                 parameterlist.Clear();
                 parameterlist.Add(new OracleParameter(":accountid", OracleDbType.Int32, user.AccountID, ParameterDirection.Input));
                 parameterlist.Add(new OracleParameter(":usercode", OracleDbType.NVarchar2, usercode, ParameterDirection.Input));
-                DataTable renoDt = dbConn.GetSqlResultToDt(renosql, parameterlist.ToArray());
-                renoDt.TableName = "NoReSemiCheck";
-                result.Data.Tables.Add(renoDt);
+                DataTable noReSemiCheckDt = dbConn.GetSqlResultToDt(noReSemiCheckSql, parameterlist.ToArray());
+                noReSemiCheckDt.TableName = "NoReSemiCheck";
+                result.Data.Tables.Add(noReSemiCheckDt);
                 #endregion
 
                 #region 4半检坯不良
@@ -377,7 +377,7 @@ select qdgroup.gid,
                 #endregion
 
                 #region 查询
-                string salessql = @"select qdgroup.GoodsCode,
+                string finishedSql = @"select qdgroup.GoodsCode,
        qdgroup.OutKilnCount OutKilnCount,
        qdgroup.GoodCount + qdgroup.BadCount as pcount,
        to_char(((qdgroup.GoodCount +qdgroup.BadCount) / qdgroup.OutKilnCount) * 100, '990.00') || '%' PPercent,
@@ -477,9 +477,9 @@ select qdgroup.gid,
                 ServiceResultEntity result = new ServiceResultEntity();
                 result.Data = new DataSet();
                 
-                DataTable dtsales = dbConn.GetSqlResultToDt(salessql, parameterlist.ToArray());
+                DataTable dtFinished = dbConn.GetSqlResultToDt(finishedSql, parameterlist.ToArray());
 
-                result.Data.Tables.Add(dtsales);
+                result.Data.Tables.Add(dtFinished);
                 return result;
                 #endregion
             }
@@ -514,7 +514,7 @@ select qdgroup.gid,
                 #endregion
 
                 #region 1返工统计
-                string relesseSql = @"SELECT spp.procedurename sppname
+                string reworkSql = @"SELECT spp.procedurename sppname
       ,rpp.procedurename rppname
       ,sp.goodscode
       ,COUNT(sp.barcode) scount
@@ -542,11 +542,11 @@ select qdgroup.gid,
          ,rpp.displayno
          ,sp.goodscode
  ORDER BY spp.displayno, rpp.displayno, sp.goodscode";
-                DataTable relesseDt = dbConn.GetSqlResultToDt(relesseSql, parameterlist.ToArray());
+                DataTable reworkDt = dbConn.GetSqlResultToDt(reworkSql, parameterlist.ToArray());
                 ServiceResultEntity result = new ServiceResultEntity();
-                relesseDt.TableName = "this";
+                reworkDt.TableName = "this";
                 result.Data = new DataSet();
-                result.Data.Tables.Add(relesseDt);
+                result.Data.Tables.Add(reworkDt);
                 #endregion
 
                 #region 2已去向
