@@ -197,7 +197,42 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             {
                 conn.Open();
 
-                String sql = " select \r\n                          decode(GoodsCode,'小计','-',UserCode) as UserCode,\r\n  \r\n                          decode(UserCode,'合计','合计',GoodsCode) as GoodsCode,\r\n                        count\r\n                        from\r\n                        (\r\n\r\n                        select \r\n                                 \r\n                                                          decode(tp_pm_productiondata.GoodsCode,'合计','-',tp_pm_productiondata.UserCode) as UserCode,\r\n                                                          tp_pm_productiondata.GoodsCode,\r\n                               \r\n                                                          tp_pm_productiondata.count\r\n                                                          from (               \r\n                                                          select \r\n                                  \r\n                                  \r\n                                                            decode(grouping(UserCode),1,'合计',UserCode) UserCode,\r\n                                                            decode(grouping(GoodsCode),1,'小计',GoodsCode) GoodsCode,\r\n\r\n                                                             count(tp_pm_productiondata.goodsid) count\r\n                                                           from \r\n                                                           tp_pm_productiondata\r\n                                                          where \r\n                                                           tp_pm_productiondata.procedureid=:procedureID \r\n                                                           and tp_pm_productiondata.createUserID=:createUserID\r\n                                                           and tp_pm_productiondata.AccountDate = trunc(sysdate)\r\n                                                           and tp_pm_productiondata.valueflag=1\r\n                                                           group by rollup(UserCode,GoodsCode) \r\n     \r\n                                                            ) tp_pm_productiondata\r\n  \r\n                                                             )\r\n                                         \r\n                                                         ";
+                String sql = @" select 
+                          decode(GoodsCode,'小计','-',UserCode) as UserCode,
+  
+                          decode(UserCode,'合计','合计',GoodsCode) as GoodsCode,
+                        count
+                        from
+                        (
+
+                        select 
+                                 
+                                                          decode(tp_pm_productiondata.GoodsCode,'合计','-',tp_pm_productiondata.UserCode) as UserCode,
+                                                          tp_pm_productiondata.GoodsCode,
+                               
+                                                          tp_pm_productiondata.count
+                                                          from (               
+                                                          select 
+                                  
+                                  
+                                                            decode(grouping(UserCode),1,'合计',UserCode) UserCode,
+                                                            decode(grouping(GoodsCode),1,'小计',GoodsCode) GoodsCode,
+
+                                                             count(tp_pm_productiondata.goodsid) count
+                                                           from 
+                                                           tp_pm_productiondata
+                                                          where 
+                                                           tp_pm_productiondata.procedureid=:procedureID 
+                                                           and tp_pm_productiondata.createUserID=:createUserID
+                                                           and tp_pm_productiondata.AccountDate = trunc(sysdate)
+                                                           and tp_pm_productiondata.valueflag=1
+                                                           group by rollup(UserCode,GoodsCode) 
+     
+                                                            ) tp_pm_productiondata
+  
+                                                             )
+                                         
+                                                         ";
 
 
                 OracleParameter[] sqlParameter = 

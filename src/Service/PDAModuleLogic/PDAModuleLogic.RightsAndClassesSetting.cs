@@ -60,8 +60,19 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             try
             {
                 conn.Open();
-                string sql = "";
-                sql = "SELECT F.Functionlevel,\r\n                              F.FunctionCode,\r\n                              F.FunctionName,\r\n                              F.FullName,\r\n                              F.FunctionFlag,\r\n                              F.FunctionButtonFlag,\r\n                              F.FormName,\r\n                              F.ButtonName\r\n                            FROM TP_MST_UserRight R LEFT OUTER JOIN\r\n                                TP_SYS_Function F ON (R.FunctionCode = F.FunctionCode  OR R.FunctionCode = '[ALL]')\r\n                            WHERE F.ValueFlag = 1 \r\n                                           AND F.FunctionCode NOT LIKE  '0101%'\r\n                                AND F.FunctionCode NOT LIKE  '0102%' and instr(F.FunctionCode, '060701') = 1 /*F.FunctionCode='060701'*/";
+                string sql = @"SELECT F.Functionlevel,
+                              F.FunctionCode,
+                              F.FunctionName,
+                              F.FullName,
+                              F.FunctionFlag,
+                              F.FunctionButtonFlag,
+                              F.FormName,
+                              F.ButtonName
+                            FROM TP_MST_UserRight R LEFT OUTER JOIN
+                                TP_SYS_Function F ON (R.FunctionCode = F.FunctionCode  OR R.FunctionCode = '[ALL]')
+                            WHERE F.ValueFlag = 1 
+                                           AND F.FunctionCode NOT LIKE  '0101%'
+                                AND F.FunctionCode NOT LIKE  '0102%' and instr(F.FunctionCode, '060701') = 1 /*F.FunctionCode='060701'*/";
                 sql += " AND R.UserID =  :UserID";
                 OracleParameter[] paras = new OracleParameter[]
                 {
@@ -96,8 +107,19 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             try
             {
                 conn.Open();
-                string sql = "";
-                sql = "SELECT F.Functionlevel,\r\n                              F.FunctionCode,\r\n                              F.FunctionName,\r\n                              F.FullName,\r\n                              F.FunctionFlag,\r\n                              F.FunctionButtonFlag,\r\n                              F.FormName,\r\n                              F.ButtonName\r\n                            FROM TP_MST_UserRight R LEFT OUTER JOIN\r\n                                TP_SYS_Function F ON (R.FunctionCode = F.FunctionCode  OR R.FunctionCode = '[ALL]')\r\n                            WHERE F.ValueFlag = 1 \r\n                                           AND F.FunctionCode NOT LIKE  '0101%'\r\n                                AND F.FunctionCode NOT LIKE  '0102%' and instr(F.FunctionCode, '06040103') = 1 /*F.FunctionCode='06040103'*/";
+                string sql = @"SELECT F.Functionlevel,
+                              F.FunctionCode,
+                              F.FunctionName,
+                              F.FullName,
+                              F.FunctionFlag,
+                              F.FunctionButtonFlag,
+                              F.FormName,
+                              F.ButtonName
+                            FROM TP_MST_UserRight R LEFT OUTER JOIN
+                                TP_SYS_Function F ON (R.FunctionCode = F.FunctionCode  OR R.FunctionCode = '[ALL]')
+                            WHERE F.ValueFlag = 1 
+                                           AND F.FunctionCode NOT LIKE  '0101%'
+                                AND F.FunctionCode NOT LIKE  '0102%' and instr(F.FunctionCode, '06040103') = 1 /*F.FunctionCode='06040103'*/";
                 sql += " AND R.UserID =  :UserID";
                 OracleParameter[] paras = new OracleParameter[]
                 {
@@ -132,8 +154,19 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             try
             {
                 conn.Open();
-                string sql = "";
-                sql = "SELECT F.Functionlevel,\r\n                              F.FunctionCode,\r\n                              F.FunctionName,\r\n                              F.FullName,\r\n                              F.FunctionFlag,\r\n                              F.FunctionButtonFlag,\r\n                              F.FormName,\r\n                              F.ButtonName\r\n                            FROM TP_MST_UserRight R LEFT OUTER JOIN\r\n                                TP_SYS_Function F ON (R.FunctionCode = F.FunctionCode  OR R.FunctionCode = '[ALL]')\r\n                            WHERE F.ValueFlag = 1 \r\n                                           AND F.FunctionCode NOT LIKE  '0101%'\r\n                                AND F.FunctionCode NOT LIKE  '0102%' and instr(F.FunctionCode, '060202') = 1 /*F.FunctionCode='060202'*/";
+                string sql = @"SELECT F.Functionlevel,
+                              F.FunctionCode,
+                              F.FunctionName,
+                              F.FullName,
+                              F.FunctionFlag,
+                              F.FunctionButtonFlag,
+                              F.FormName,
+                              F.ButtonName
+                            FROM TP_MST_UserRight R LEFT OUTER JOIN
+                                TP_SYS_Function F ON (R.FunctionCode = F.FunctionCode  OR R.FunctionCode = '[ALL]')
+                            WHERE F.ValueFlag = 1 
+                                           AND F.FunctionCode NOT LIKE  '0101%'
+                                AND F.FunctionCode NOT LIKE  '0102%' and instr(F.FunctionCode, '060202') = 1 /*F.FunctionCode='060202'*/";
                 sql += " AND R.UserID =  :UserID";
                 OracleParameter[] paras = new OracleParameter[]
                 {
@@ -289,8 +322,19 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             try
             {
                 conn.Open();
-                string sql = "";
-                sql = "SELECT F.Functionlevel,\r\n                              F.FunctionCode,\r\n                              F.FunctionName,\r\n                              F.FullName,\r\n                              F.FunctionFlag,\r\n                              F.FunctionButtonFlag,\r\n                              F.FormName,\r\n                              F.ButtonName\r\n                            FROM TP_MST_UserRight R LEFT OUTER JOIN\r\n                                TP_SYS_Function F ON (R.FunctionCode = F.FunctionCode  OR R.FunctionCode = '[ALL]')\r\n                            WHERE F.ValueFlag = 1 \r\n                                           AND F.FunctionCode NOT LIKE  '0101%'\r\n                                AND F.FunctionCode NOT LIKE  '0102%' and instr(F.FunctionCode, '0404') = 1 /*F.FunctionCode='0404'*/";
+                string sql = @"SELECT F.Functionlevel,
+                              F.FunctionCode,
+                              F.FunctionName,
+                              F.FullName,
+                              F.FunctionFlag,
+                              F.FunctionButtonFlag,
+                              F.FormName,
+                              F.ButtonName
+                            FROM TP_MST_UserRight R LEFT OUTER JOIN
+                                TP_SYS_Function F ON (R.FunctionCode = F.FunctionCode  OR R.FunctionCode = '[ALL]')
+                            WHERE F.ValueFlag = 1 
+                                           AND F.FunctionCode NOT LIKE  '0101%'
+                                AND F.FunctionCode NOT LIKE  '0102%' and instr(F.FunctionCode, '0404') = 1 /*F.FunctionCode='0404'*/";
                 sql += " AND R.UserID =  :UserID";
                 OracleParameter[] paras = new OracleParameter[]
                 {
