@@ -25,9 +25,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             {
                 dbc.Open();
 
-                string strSql = "";
-
-                strSql = @" SELECT F.Functionlevel,
+                string strSql = @" SELECT F.Functionlevel,
                               F.FunctionCode,
                               F.FunctionName,
                               F.FullName,
@@ -329,9 +327,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             {
                 dbc.Open();
 
-                string strSql = "";
-
-                strSql = @" SELECT F.Functionlevel,
+                string strSql = @" SELECT F.Functionlevel,
                               F.FunctionCode,
                               F.FunctionName,
                               F.FullName,
@@ -384,9 +380,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             {
                 dbc.Open();
 
-                string strSql = "";
-
-                strSql = @" SELECT F.Functionlevel,
+                string strSql = @" SELECT F.Functionlevel,
                               F.FunctionCode,
                               F.FunctionName,
                               F.FullName,

@@ -325,7 +325,6 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                     };
                 conn.Open();
                 DataSet result = conn.ExecStoredProcedure(procedure, sqlParameter);
-                ProductionDataEntity[] dataArr = new ProductionDataEntity[1];
                 ProductionDataEntity data = new ProductionDataEntity();
 
                 data.Barcode = sqlParameter[0].Value != null ? sqlParameter[0].Value.ToString() : "";
@@ -333,7 +332,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 data.GroutingUserCode = sqlParameter[3].Value != null ? sqlParameter[3].Value.ToString() : "";
                 data.MouldCode = sqlParameter[4].Value != null ? sqlParameter[4].Value.ToString() : "";
                 String num = (sqlParameter[5].Value != null ? sqlParameter[5].Value.ToString():"");
-                data.GroutingNum = Convert.ToInt32(((num == "" || num.ToString()=="null") ? "0": num));
+                data.GroutingNum = Convert.ToInt32(((num == "" || num=="null") ? "0": num));
                 data.GoodsEnding = sqlParameter[6].Value != null ? sqlParameter[6].Value.ToString() : "";
                 if (result != null && result.Tables[0].Rows.Count > 0)
                 {
@@ -347,7 +346,6 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                         dataItem.Createtime =Convert.ToDateTime (result.Tables[0].Rows[i]["Createtime"].ToString());
                         dataList.Add(dataItem);
                     }
-                    data.ProcedureDataList = new List<ProductionProcedureListEntity>();
                     data.ProcedureDataList = dataList;
                 }
                 return data;

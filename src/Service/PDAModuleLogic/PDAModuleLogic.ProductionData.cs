@@ -30,7 +30,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 string sql = string.Empty;
                 OracleParameter[] param = null;
                 //状态设置1为查询所有，0为查询有效数据
-                if (Pvalue.ToString() == (1).ToString())
+                if (Pvalue == 1)
                 {
                     sql = @"Select DictionaryID,DictionaryType,DictionaryValue,DisplayNo,
                              Remarks,AccountID,ValueFlag,CreateTime,CreateUserID,UpdateTime,UpdateUserID,
@@ -39,13 +39,13 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                                                      new OracleParameter(":DictionaryType", dictionaryType)
                                                    };
                 }
-                else if (Pvalue.ToString() == (0).ToString())
+                else if (Pvalue == 0)
                 {
                     sql = @"Select DictionaryID,DictionaryType,DictionaryValue,DisplayNo,
                              Remarks,AccountID,ValueFlag,CreateTime,CreateUserID,UpdateTime,UpdateUserID,
                              OPTimeStamp from TP_MST_DataDictionary where valueflag = :valueflag and DictionaryType = :DictionaryType and AccountID = :AccountID";
 
-                    param = new OracleParameter[] { new OracleParameter(":valueflag", (1).ToString()), 
+                    param = new OracleParameter[] { new OracleParameter(":valueflag", "1"), 
                                                      new OracleParameter(":AccountID", sUserInfo.AccountID), 
                                                      new OracleParameter(":DictionaryType", dictionaryType)
                                                    };
@@ -81,14 +81,13 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
         public static DataTable GetProductionData(SearchProductionDataEntity searchEntity, SUserInfo user)
         {
             IDBConnection connection = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
-            string sql = string.Empty;
-            sql = @"SELECT TP_PM_ProductionDataIn.ProductionDataID  " +
+            string sql = @"SELECT TP_PM_ProductionDataIn.ProductionDataID  " +
                                   " FROM TP_PM_ProductionDataIn where 1=1 " +
                                   "and ProcedureID=:ProcedureID and barcode=:BarCode" +
                                   "  order by TP_PM_ProductionDataIn.ProductionDataid desc";
             OracleParameter[] param = new OracleParameter[]
             {
-                new OracleParameter(":ProcedureID", (object)searchEntity.ProcedureID),
+                new OracleParameter(":ProcedureID", searchEntity.ProcedureID),
                 new OracleParameter(":BarCode", OracleDbType.NVarchar2, searchEntity.BarCode, ParameterDirection.Input),
             };
             try

@@ -613,8 +613,7 @@ select qdgroup.gid,
             try
             {
                 dbConn.Open();
-                string sql = "";
-                sql = @"SELECT F.Functionlevel,
+                string sql = @"SELECT F.Functionlevel,
                               F.FunctionCode,
                               F.FunctionName,
                               F.FullName,

@@ -202,8 +202,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             {
                 conn.Open();
                 DataSet dsResult = new DataSet();
-                string sql = "";
-                sql = "select userid,username,usercode from tp_mst_user where tp_mst_user.isworker=1 and valueflag=1 and accountid=:accountid and usercode=:usercode";
+                string sql = "select userid,username,usercode from tp_mst_user where tp_mst_user.isworker=1 and valueflag=1 and accountid=:accountid and usercode=:usercode";
                 OracleParameter[] paras = new OracleParameter[]
                 {
                     new OracleParameter(":accountid", userInfo.AccountID),
@@ -370,7 +369,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             {
                 conn = DataAccess.ClsDbFactory.CreateDBConnection(DataAccess.DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
-                string sql = GetRPT040104SSQL(user, se, ref parameters);
+                string sql = GetRPT040104SSQL(user, se, parameters);
                 DataTable data = conn.GetSqlResultToDt(sql, parameters.ToArray());
 
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -396,7 +395,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             }
         }
 
-        private static string GetRPT040104SSQL(ServiceLogicDataModels.SUserInfo user, RPT040104_SE se, ref List<OracleParameter> parameters)
+        private static string GetRPT040104SSQL(ServiceLogicDataModels.SUserInfo user, RPT040104_SE se, List<OracleParameter> parameters)
         {
             parameters.Add(new OracleParameter(":AccountID", OracleDbType.Int32, user.AccountID, ParameterDirection.Input));
             parameters.Add(new OracleParameter(":in_rptSprocedureId", OracleDbType.Int32, se.RptSProcedureID, ParameterDirection.Input));

@@ -103,8 +103,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
             try
             {
                 dbConnection.Open();
-                string strSql = "";
-                strSql = "select inscrapflag from  TP_PM_INPRODUCTION where barcode=:BarCode";
+                string strSql = "select inscrapflag from  TP_PM_INPRODUCTION where barcode=:BarCode";
                 IDataParameter[] parameters = new IDataParameter[]
                 {
                     new OracleParameter(":BarCode", OracleDbType.NVarchar2, (object)BarCode ?? DBNull.Value, ParameterDirection.Input)
