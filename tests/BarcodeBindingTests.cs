@@ -8,7 +8,7 @@ using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 namespace PDAModuleLogic.Tests
 {
     /// <summary>
-    /// J16 条码绑定
+    /// 条码绑定
     /// </summary>
     public class BarcodeBindingTests
     {

@@ -11,7 +11,7 @@ using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 namespace PDAModuleLogic.Tests
 {
     /// <summary>
-    /// J8 缺陷责任、J9 废品分析、J10 报损校验
+    /// 缺陷责任、废品分析、报损校验
     /// </summary>
     public class DefectTests
     {

@@ -11,7 +11,7 @@ using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 namespace PDAModuleLogic.Tests
 {
     /// <summary>
-    /// J14 按成型线注浆、J15 按模具注浆
+    /// 按成型线注浆、按模具注浆
     /// </summary>
     public class GroutingTests
     {

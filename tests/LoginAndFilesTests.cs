@@ -10,7 +10,7 @@ using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 namespace PDAModuleLogic.Tests
 {
     /// <summary>
-    /// J1 PDA登录、J3 应用文件
+    /// PDA登录、应用文件
     /// </summary>
     public class LoginAndFilesTests
     {

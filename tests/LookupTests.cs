@@ -12,7 +12,7 @@ using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 namespace PDAModuleLogic.Tests
 {
     /// <summary>
-    /// J6 检验单、J11 产品与生产数据查询、J12 模具与成型线
+    /// 检验单、产品与生产数据查询、模具与成型线
     /// </summary>
     public class LookupTests
     {

@@ -11,7 +11,7 @@ using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 namespace PDAModuleLogic.Tests
 {
     /// <summary>
-    /// J4 生产报表、J5 现场统计、J13 泥坯结算
+    /// 生产报表、现场统计、泥坯结算
     /// </summary>
     public class ReportTests
     {

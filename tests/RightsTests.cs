@@ -8,7 +8,7 @@ using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 namespace PDAModuleLogic.Tests
 {
     /// <summary>
-    /// J2 功能权限与菜单
+    /// 功能权限与菜单
     /// </summary>
     public class RightsTests
     {

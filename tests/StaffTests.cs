@@ -12,7 +12,7 @@ using Logic = Brisalin.IBOSS.PRD.Service.PDAModuleLogic.PDAModuleLogic;
 namespace PDAModuleLogic.Tests
 {
     /// <summary>
-    /// J7 员工、用户与班次
+    /// 员工、用户与班次
     /// </summary>
     public class StaffTests
     {
