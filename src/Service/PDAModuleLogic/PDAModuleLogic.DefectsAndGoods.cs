@@ -5,6 +5,7 @@ using Brisalin.IBOSS.PRD.Basics.DataAccess;
 using Brisalin.IBOSS.PRD.Basics.BaseResources;
 using Brisalin.IBOSS.PRD.WCF.DataModels;
 using Brisalin.IBOSS.PRD.Service.DataModels;
+using Oracle.DataAccess.Client;
 
 
 namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
@@ -118,77 +119,77 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
     FROM TP_PM_DEFECT
    WHERE PRODUCTIONDEFECTID = :PRODUCTIONDEFECTID";
 
-                Parameters = new Oracle.DataAccess.Client.OracleParameter[]{
-                    new Oracle.DataAccess.Client.OracleParameter(":NEWPRODUCTIONDEFECTID", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefectID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":PRODUCTIONDATAID", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefect.ProductionDataID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTID", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefect.DefectID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTCODE", Oracle.DataAccess.Client.OracleDbType.Varchar2, productionDefect.DefectCode, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTNAME", Oracle.DataAccess.Client.OracleDbType.Varchar2, productionDefect.DefectName, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTPOSITIONID", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefect.DefectPositionID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTPOSITIONCODE", Oracle.DataAccess.Client.OracleDbType.Varchar2, productionDefect.DefectPositionCode, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTPOSITIONNAME", Oracle.DataAccess.Client.OracleDbType.Varchar2, productionDefect.DefectPositionName, ParameterDirection.Input),
+                Parameters = new OracleParameter[]{
+                    new OracleParameter(":NEWPRODUCTIONDEFECTID", OracleDbType.Int32, productionDefectID, ParameterDirection.Input),
+                    new OracleParameter(":PRODUCTIONDATAID", OracleDbType.Int32, productionDefect.ProductionDataID, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTID", OracleDbType.Int32, productionDefect.DefectID, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTCODE", OracleDbType.Varchar2, productionDefect.DefectCode, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTNAME", OracleDbType.Varchar2, productionDefect.DefectName, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTPOSITIONID", OracleDbType.Int32, productionDefect.DefectPositionID, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTPOSITIONCODE", OracleDbType.Varchar2, productionDefect.DefectPositionCode, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTPOSITIONNAME", OracleDbType.Varchar2, productionDefect.DefectPositionName, ParameterDirection.Input),
                     
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTPROCEDUREID", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefect.DefectProcedureID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTPROCEDURECODE", Oracle.DataAccess.Client.OracleDbType.Varchar2, productionDefect.DefectProcedureCode, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTPROCEDURENAME", Oracle.DataAccess.Client.OracleDbType.Varchar2, productionDefect.DefectProcedureName, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTUSERID", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefect.DefectUserID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTUSERCODE", Oracle.DataAccess.Client.OracleDbType.Varchar2, productionDefect.DefectUserCode, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTUSERNAME", Oracle.DataAccess.Client.OracleDbType.Varchar2, productionDefect.DefectUserName, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTJOBS", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefect.DefectJobs, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":CREATEUSERID", Oracle.DataAccess.Client.OracleDbType.Int32, sUserInfo.UserID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":UPDATEUSERID", Oracle.DataAccess.Client.OracleDbType.Int32, sUserInfo.UserID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DEFECTFINE", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefect.DefectFine, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":DefectDeductionNum", Oracle.DataAccess.Client.OracleDbType.Decimal, productionDefect.DefectDeductionNum== null?0: productionDefect.DefectDeductionNum, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":PRODUCTIONDEFECTID", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefect.ProductionDefectID, ParameterDirection.Input)
+                    new OracleParameter(":DEFECTPROCEDUREID", OracleDbType.Int32, productionDefect.DefectProcedureID, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTPROCEDURECODE", OracleDbType.Varchar2, productionDefect.DefectProcedureCode, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTPROCEDURENAME", OracleDbType.Varchar2, productionDefect.DefectProcedureName, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTUSERID", OracleDbType.Int32, productionDefect.DefectUserID, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTUSERCODE", OracleDbType.Varchar2, productionDefect.DefectUserCode, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTUSERNAME", OracleDbType.Varchar2, productionDefect.DefectUserName, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTJOBS", OracleDbType.Int32, productionDefect.DefectJobs, ParameterDirection.Input),
+                    new OracleParameter(":CREATEUSERID", OracleDbType.Int32, sUserInfo.UserID, ParameterDirection.Input),
+                    new OracleParameter(":UPDATEUSERID", OracleDbType.Int32, sUserInfo.UserID, ParameterDirection.Input),
+                    new OracleParameter(":DEFECTFINE", OracleDbType.Int32, productionDefect.DefectFine, ParameterDirection.Input),
+                    new OracleParameter(":DefectDeductionNum", OracleDbType.Decimal, productionDefect.DefectDeductionNum== null?0: productionDefect.DefectDeductionNum, ParameterDirection.Input),
+                    new OracleParameter(":PRODUCTIONDEFECTID", OracleDbType.Int32, productionDefect.ProductionDefectID, ParameterDirection.Input)
                 };
             }
             else
             {
                 sql = "insert into tp_pm_defect ( ProductionDefectID, productiondataid, barcode, productionlineid, productionlinecode, productionlinename, procedureid, procedurecode, procedurename, userid, usercode, username, goodsid, goodscode, goodsname, defectid, defectcode, defectname, defectpositionid, defectpositioncode, defectpositionname, scrapResponFlag, defectproductiondataid, defectprocedureid, defectprocedurecode, defectprocedurename, defectuserid, defectusercode, defectusername, defectjobs, remarks, accountid, createuserid, CREATETIME, defectfine, misseduserid, missedusercode, missedusername, updateuserid,SpecialDefect,DefectDeductionNum,CheckTime) values ( :ProductionDefectID, :productiondataid, :barcode, :productionlineid, :productionlinecode, :productionlinename, :procedureid, :procedurecode, :procedurename, :userid, :usercode, :username, :goodsid, :goodscode, :goodsname, :defectid, :defectcode, :defectname, :defectpositionid, :defectpositioncode, :defectpositionname, :scrapResponFlag, :defectproductiondataid, :defectprocedureid, :defectprocedurecode, :defectprocedurename, :defectuserid, :defectusercode, :defectusername, :defectjobs, :remarks, :accountid, :createuserid, :createtime, :defectfine, :misseduserid, :missedusercode, :missedusername, :updateuserid,:SpecialDefect,:DefectDeductionNum,:CheckTime)";
 
-                Parameters = new Oracle.DataAccess.Client.OracleParameter[]{
-                    new Oracle.DataAccess.Client.OracleParameter(":ProductionDefectID", productionDefectID),
-                    new Oracle.DataAccess.Client.OracleParameter(":productiondataid", productionDefect.ProductionDataID),
-                    new Oracle.DataAccess.Client.OracleParameter(":barcode", productionDefect.BarCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":productionlineid", productionDefect.ProductionLineID),
-                    new Oracle.DataAccess.Client.OracleParameter(":productionlinecode", productionDefect.ProductionLineCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":productionlinename", productionDefect.ProductionLineName),
-                    new Oracle.DataAccess.Client.OracleParameter(":procedureid", productionDefect.ProcedureID),
-                    new Oracle.DataAccess.Client.OracleParameter(":procedurecode", productionDefect.ProcedureCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":procedurename", productionDefect.ProcedureName ),
-                    new Oracle.DataAccess.Client.OracleParameter(":userid", productionDefect.UserID),
-                    new Oracle.DataAccess.Client.OracleParameter(":usercode", productionDefect.UserCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":username", productionDefect.UserName),
-                    new Oracle.DataAccess.Client.OracleParameter(":goodsid", productionDefect.GoodsID),
-                    new Oracle.DataAccess.Client.OracleParameter(":goodscode", productionDefect.GoodsCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":goodsname", productionDefect.GoodsName),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectid", productionDefect.DefectID),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectcode", productionDefect.DefectCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectname", productionDefect.DefectName),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectpositionid", productionDefect.DefectPositionID),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectpositioncode", productionDefect.DefectPositionCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectpositionname", productionDefect.DefectPositionName),
-                    new Oracle.DataAccess.Client.OracleParameter(":scrapResponFlag", productionDefect.ScrapResponFlag),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectproductiondataid", productionDefect.DefectProductionDataID),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectprocedureid", productionDefect.DefectProcedureID),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectprocedurecode", productionDefect.DefectProcedureCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectprocedurename", productionDefect.DefectProcedureName),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectuserid", productionDefect.DefectUserID),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectusercode", productionDefect.DefectUserCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectusername", productionDefect.DefectUserName),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectjobs", productionDefect.DefectJobs),
-                    new Oracle.DataAccess.Client.OracleParameter(":remarks", productionDefect.Remarks),
-                    new Oracle.DataAccess.Client.OracleParameter(":accountid", sUserInfo.AccountID),
-                    new Oracle.DataAccess.Client.OracleParameter(":createuserid", sUserInfo.UserID),
-                    new Oracle.DataAccess.Client.OracleParameter(":createtime", productionDefect.CreateTime),
-                    new Oracle.DataAccess.Client.OracleParameter(":defectfine", productionDefect.DefectFine),
-                    new Oracle.DataAccess.Client.OracleParameter(":misseduserid", productionDefect.MissedUserID),
-                    new Oracle.DataAccess.Client.OracleParameter(":missedusercode", productionDefect.MissedUserCode),
-                    new Oracle.DataAccess.Client.OracleParameter(":missedusername", productionDefect.MissedUserName),
-                    new Oracle.DataAccess.Client.OracleParameter(":updateuserid", sUserInfo.UserID),
-                    new Oracle.DataAccess.Client.OracleParameter(":SpecialDefect", productionDefect.SpecialDefect == null?"0":productionDefect.SpecialDefect),
-                    new Oracle.DataAccess.Client.OracleParameter(":DefectDeductionNum", productionDefect.DefectDeductionNum== null?0:productionDefect.DefectDeductionNum),
-                    new Oracle.DataAccess.Client.OracleParameter(":CheckTime", productionDefect.CheckTime)
+                Parameters = new OracleParameter[]{
+                    new OracleParameter(":ProductionDefectID", productionDefectID),
+                    new OracleParameter(":productiondataid", productionDefect.ProductionDataID),
+                    new OracleParameter(":barcode", productionDefect.BarCode),
+                    new OracleParameter(":productionlineid", productionDefect.ProductionLineID),
+                    new OracleParameter(":productionlinecode", productionDefect.ProductionLineCode),
+                    new OracleParameter(":productionlinename", productionDefect.ProductionLineName),
+                    new OracleParameter(":procedureid", productionDefect.ProcedureID),
+                    new OracleParameter(":procedurecode", productionDefect.ProcedureCode),
+                    new OracleParameter(":procedurename", productionDefect.ProcedureName ),
+                    new OracleParameter(":userid", productionDefect.UserID),
+                    new OracleParameter(":usercode", productionDefect.UserCode),
+                    new OracleParameter(":username", productionDefect.UserName),
+                    new OracleParameter(":goodsid", productionDefect.GoodsID),
+                    new OracleParameter(":goodscode", productionDefect.GoodsCode),
+                    new OracleParameter(":goodsname", productionDefect.GoodsName),
+                    new OracleParameter(":defectid", productionDefect.DefectID),
+                    new OracleParameter(":defectcode", productionDefect.DefectCode),
+                    new OracleParameter(":defectname", productionDefect.DefectName),
+                    new OracleParameter(":defectpositionid", productionDefect.DefectPositionID),
+                    new OracleParameter(":defectpositioncode", productionDefect.DefectPositionCode),
+                    new OracleParameter(":defectpositionname", productionDefect.DefectPositionName),
+                    new OracleParameter(":scrapResponFlag", productionDefect.ScrapResponFlag),
+                    new OracleParameter(":defectproductiondataid", productionDefect.DefectProductionDataID),
+                    new OracleParameter(":defectprocedureid", productionDefect.DefectProcedureID),
+                    new OracleParameter(":defectprocedurecode", productionDefect.DefectProcedureCode),
+                    new OracleParameter(":defectprocedurename", productionDefect.DefectProcedureName),
+                    new OracleParameter(":defectuserid", productionDefect.DefectUserID),
+                    new OracleParameter(":defectusercode", productionDefect.DefectUserCode),
+                    new OracleParameter(":defectusername", productionDefect.DefectUserName),
+                    new OracleParameter(":defectjobs", productionDefect.DefectJobs),
+                    new OracleParameter(":remarks", productionDefect.Remarks),
+                    new OracleParameter(":accountid", sUserInfo.AccountID),
+                    new OracleParameter(":createuserid", sUserInfo.UserID),
+                    new OracleParameter(":createtime", productionDefect.CreateTime),
+                    new OracleParameter(":defectfine", productionDefect.DefectFine),
+                    new OracleParameter(":misseduserid", productionDefect.MissedUserID),
+                    new OracleParameter(":missedusercode", productionDefect.MissedUserCode),
+                    new OracleParameter(":missedusername", productionDefect.MissedUserName),
+                    new OracleParameter(":updateuserid", sUserInfo.UserID),
+                    new OracleParameter(":SpecialDefect", productionDefect.SpecialDefect == null?"0":productionDefect.SpecialDefect),
+                    new OracleParameter(":DefectDeductionNum", productionDefect.DefectDeductionNum== null?0:productionDefect.DefectDeductionNum),
+                    new OracleParameter(":CheckTime", productionDefect.CheckTime)
                 };
             }
 
@@ -206,17 +207,17 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 {
                     sql = "insert into tp_pm_defectresponsible (productiondefectid, staffid, userid, usercode, Ujobsid, SJobsID, staffstatus, accountid, createuserid, updateuserid) values (:productiondefectid, :staffid, :userid, :usercode, :ujobsid, :sjobsid, :staffstatus, :accountid, :createuserid, :updateuserid)";
 
-                    Parameters = new Oracle.DataAccess.Client.OracleParameter[]{
-                    new Oracle.DataAccess.Client.OracleParameter(":productiondefectid", Oracle.DataAccess.Client.OracleDbType.Int32, productionDefectID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":staffid", Oracle.DataAccess.Client.OracleDbType.Int32, dr.StaffID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":userid", Oracle.DataAccess.Client.OracleDbType.Int32, dr.UserID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":usercode", Oracle.DataAccess.Client.OracleDbType.Varchar2, dr.UserCode, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":ujobsid", Oracle.DataAccess.Client.OracleDbType.Int32, dr.UJobsID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":sjobsid", Oracle.DataAccess.Client.OracleDbType.Int32, dr.SJobsID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":staffstatus", Oracle.DataAccess.Client.OracleDbType.Int32, dr.StaffStatus, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":accountid", Oracle.DataAccess.Client.OracleDbType.Int32, sUserInfo.AccountID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":createuserid", Oracle.DataAccess.Client.OracleDbType.Int32, sUserInfo.UserID, ParameterDirection.Input),
-                    new Oracle.DataAccess.Client.OracleParameter(":updateuserid", Oracle.DataAccess.Client.OracleDbType.Int32, sUserInfo.UserID, ParameterDirection.Input)
+                    Parameters = new OracleParameter[]{
+                    new OracleParameter(":productiondefectid", OracleDbType.Int32, productionDefectID, ParameterDirection.Input),
+                    new OracleParameter(":staffid", OracleDbType.Int32, dr.StaffID, ParameterDirection.Input),
+                    new OracleParameter(":userid", OracleDbType.Int32, dr.UserID, ParameterDirection.Input),
+                    new OracleParameter(":usercode", OracleDbType.Varchar2, dr.UserCode, ParameterDirection.Input),
+                    new OracleParameter(":ujobsid", OracleDbType.Int32, dr.UJobsID, ParameterDirection.Input),
+                    new OracleParameter(":sjobsid", OracleDbType.Int32, dr.SJobsID, ParameterDirection.Input),
+                    new OracleParameter(":staffstatus", OracleDbType.Int32, dr.StaffStatus, ParameterDirection.Input),
+                    new OracleParameter(":accountid", OracleDbType.Int32, sUserInfo.AccountID, ParameterDirection.Input),
+                    new OracleParameter(":createuserid", OracleDbType.Int32, sUserInfo.UserID, ParameterDirection.Input),
+                    new OracleParameter(":updateuserid", OracleDbType.Int32, sUserInfo.UserID, ParameterDirection.Input)
                 };
 
                     Result = oracleTrConn.ExecuteNonQuery(sql, Parameters);
@@ -280,16 +281,16 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
          group by pdi.ProcedureID)
  order by pdin.ProductionDataID";
                 IDataParameter[] Parameters = {
-                                                  new Oracle.DataAccess.Client.OracleParameter(":accountid", Oracle.DataAccess.Client.OracleDbType.Int32, accountid, ParameterDirection.Input),
-                                                  new Oracle.DataAccess.Client.OracleParameter(":Barcode", Oracle.DataAccess.Client.OracleDbType.Varchar2, barcode, ParameterDirection.Input),
-                                                  new Oracle.DataAccess.Client.OracleParameter(":DefectID", Oracle.DataAccess.Client.OracleDbType.Int32, defectid, ParameterDirection.Input)
+                                                  new OracleParameter(":accountid", OracleDbType.Int32, accountid, ParameterDirection.Input),
+                                                  new OracleParameter(":Barcode", OracleDbType.Varchar2, barcode, ParameterDirection.Input),
+                                                  new OracleParameter(":DefectID", OracleDbType.Int32, defectid, ParameterDirection.Input)
                                               };
                 DataSet ds = Conn.GetSqlResultToDs(sqlCommand, Parameters);
                 ds.Tables[0].TableName = "TProcedure";
 
                 sqlCommand = "select procedureid,jobsid from TP_PC_DefectProcedureJobs where TP_PC_DefectProcedureJobs.Defectid=:Defectid";
-                Parameters = new Oracle.DataAccess.Client.OracleParameter[] {
-                    new Oracle.DataAccess.Client.OracleParameter(":Defectid", defectid)
+                Parameters = new OracleParameter[] {
+                    new OracleParameter(":Defectid", defectid)
                 };
                 DataSet dsdj = Conn.GetSqlResultToDs(sqlCommand, Parameters);
                 dsdj.Tables[0].TableName = "TP_PC_DefectProcedureJobs";
@@ -335,8 +336,8 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                 string sql = "select FUN_CMN_GetBarCode(:barcode, null, :accountid) From DUAL";
 
                 IDataParameter[] parameters ={
-                                               new Oracle.DataAccess.Client.OracleParameter(":barcode", Oracle.DataAccess.Client.OracleDbType.Varchar2, barcode, ParameterDirection.Input),
-						                        new Oracle.DataAccess.Client.OracleParameter(":accountid", Oracle.DataAccess.Client.OracleDbType.Int32, sUserInfo.AccountID, ParameterDirection.Input)
+                                               new OracleParameter(":barcode", OracleDbType.Varchar2, barcode, ParameterDirection.Input),
+						                        new OracleParameter(":accountid", OracleDbType.Int32, sUserInfo.AccountID, ParameterDirection.Input)
                                            };
 
                 DataTable dataTable = oracleConn.GetSqlResultToDt(sql, parameters);
@@ -372,8 +373,8 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
    AND GD.BARCODE = :BARCODE";
 
 
-                parameters = new Oracle.DataAccess.Client.OracleParameter[] {
-                                                                              new Oracle.DataAccess.Client.OracleParameter(":BARCODE", Oracle.DataAccess.Client.OracleDbType.NVarchar2, barCode, ParameterDirection.Input)
+                parameters = new OracleParameter[] {
+                                                                              new OracleParameter(":BARCODE", OracleDbType.NVarchar2, barCode, ParameterDirection.Input)
                                                                          };
                 dataTable = oracleConn.GetSqlResultToDt(sql, parameters);
                 if (dataTable != null && dataTable.Rows.Count > 0)
@@ -444,9 +445,9 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                         AND l.ACCOUNTID = :accountid
 	                    AND l.GROUTINGLINECODE = :groutingLineCode
                     ";
-                IDataParameter[] parameters = new Oracle.DataAccess.Client.OracleParameter[] {
-                    new Oracle.DataAccess.Client.OracleParameter(":accountid", sUser.AccountID),
-                    new Oracle.DataAccess.Client.OracleParameter(":groutingLineCode", Oracle.DataAccess.Client.OracleDbType.Varchar2, groutingLineCode, ParameterDirection.Input)
+                IDataParameter[] parameters = new OracleParameter[] {
+                    new OracleParameter(":accountid", sUser.AccountID),
+                    new OracleParameter(":groutingLineCode", OracleDbType.Varchar2, groutingLineCode, ParameterDirection.Input)
                 };
                 DataTable dt = trans.GetSqlResultToDt(sql, parameters);
                 dt.TableName = "GroutingLine";
@@ -477,9 +478,9 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                             AND l.ACCOUNTID = :accountid
                             AND l.GROUTINGLINECODE = :groutingLineCode
                     ";
-                    parameters = new Oracle.DataAccess.Client.OracleParameter[] {
-                        new Oracle.DataAccess.Client.OracleParameter(":accountid", sUser.AccountID),
-                        new Oracle.DataAccess.Client.OracleParameter(":groutingLineCode", Oracle.DataAccess.Client.OracleDbType.Varchar2, groutingLineCode, ParameterDirection.Input)
+                    parameters = new OracleParameter[] {
+                        new OracleParameter(":accountid", sUser.AccountID),
+                        new OracleParameter(":groutingLineCode", OracleDbType.Varchar2, groutingLineCode, ParameterDirection.Input)
                     };
                     DataTable dtUser = trans.GetSqlResultToDt(sql, parameters);
                     dtUser.TableName = "GroutingLineUser";

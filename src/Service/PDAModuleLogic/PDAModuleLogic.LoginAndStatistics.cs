@@ -580,7 +580,7 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
         }
         #endregion
 
-        #region 根据uder获取用户具有角色的职员
+        #region 根据UserID获取用户具有角色的职员
 
 
         /// <summary>
