@@ -51,6 +51,9 @@ namespace PDAModuleLogic.Tests
 
             TestDatabase.Execute("UPDATE tp_sys_function SET valueflag = 0 WHERE functioncode IN ('01', '0102')");
             Assert.Equal(0, Logic.GetScrapFuntion("admin", admin));
+
+            TestDatabase.Execute("UPDATE tp_sys_function SET valueflag = 0 WHERE functioncode IN ('0101', '010101')");
+            Assert.Equal(0, Logic.GetScrapFuntion("system", TestDatabase.User(1, "SYSTEM")));
         }
 
         [Fact]

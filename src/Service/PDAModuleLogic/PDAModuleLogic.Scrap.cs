@@ -31,9 +31,9 @@ namespace Brisalin.IBOSS.PRD.Service.PDAModuleLogic
                                     ButtonName
                                 FROM TP_SYS_Function
                                   WHERE ValueFlag = 1
-                                    AND FunctionCode = '01'
+                                    AND (FunctionCode = '01'
                                     OR FunctionCode = '0101'
-                                    OR FunctionCode = '010101'";
+                                    OR FunctionCode = '010101')";
 
                 }
                 else if (usercode.ToUpper() == "ADMIN")
