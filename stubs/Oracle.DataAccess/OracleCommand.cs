@@ -122,13 +122,17 @@ namespace Oracle.DataAccess.Client
     /// <summary>
     /// Oracle 数据适配器（替代品）
     /// </summary>
-    public class OracleDataAdapter
+    public class OracleDataAdapter : IDisposable
     {
         private readonly OracleCommand selectCommand;
 
         public OracleDataAdapter(OracleCommand selectCommand)
         {
             this.selectCommand = selectCommand;
+        }
+
+        public void Dispose()
+        {
         }
 
         public int Fill(DataSet dataSet)

@@ -25,20 +25,31 @@ namespace Brisalin.IBOSS.PRD.Basics.DataAccess.Oracle
         public DataSet GetSqlResultToDs(string sql, IDataParameter[] parameters = null)
         {
             DataSet dataSet = new DataSet();
-            new OracleDataAdapter(CreateCommand(sql, parameters)).Fill(dataSet);
+            using (OracleCommand command = CreateCommand(sql, parameters))
+            using (OracleDataAdapter adapter = new OracleDataAdapter(command))
+            {
+                adapter.Fill(dataSet);
+            }
             return dataSet;
         }
 
         public DataTable GetSqlResultToDt(string sql, IDataParameter[] parameters = null)
         {
             DataTable dataTable = new DataTable();
-            new OracleDataAdapter(CreateCommand(sql, parameters)).Fill(dataTable);
+            using (OracleCommand command = CreateCommand(sql, parameters))
+            using (OracleDataAdapter adapter = new OracleDataAdapter(command))
+            {
+                adapter.Fill(dataTable);
+            }
             return dataTable;
         }
 
         public object GetSqlResultToObj(string sql, IDataParameter[] parameters = null)
         {
-            return CreateCommand(sql, parameters).ExecuteScalar();
+            using (OracleCommand command = CreateCommand(sql, parameters))
+            {
+                return command.ExecuteScalar();
+            }
         }
 
         public string GetSqlResultToStr(string sql, IDataParameter[] parameters = null)
@@ -49,16 +60,22 @@ namespace Brisalin.IBOSS.PRD.Basics.DataAccess.Oracle
 
         public int ExecuteNonQuery(string sql, IDataParameter[] parameters = null)
         {
-            return CreateCommand(sql, parameters).ExecuteNonQuery();
+            using (OracleCommand command = CreateCommand(sql, parameters))
+            {
+                return command.ExecuteNonQuery();
+            }
         }
 
         public DataSet ExecStoredProcedure(string procedureName, IDataParameter[] parameters = null)
         {
-            OracleCommand command = CreateCommand(procedureName, parameters);
-            command.CommandType = CommandType.StoredProcedure;
-            DataSet dataSet = new DataSet();
-            new OracleDataAdapter(command).Fill(dataSet);
-            return dataSet;
+            using (OracleCommand command = CreateCommand(procedureName, parameters))
+            using (OracleDataAdapter adapter = new OracleDataAdapter(command))
+            {
+                command.CommandType = CommandType.StoredProcedure;
+                DataSet dataSet = new DataSet();
+                adapter.Fill(dataSet);
+                return dataSet;
+            }
         }
 
         private OracleCommand CreateCommand(string sql, IDataParameter[] parameters)
