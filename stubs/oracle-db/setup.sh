@@ -12,7 +12,11 @@ if ! dpkg -s postgresql-15 postgresql-15-orafce >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql-15 postgresql-15-orafce >/dev/null
 fi
 pg_lsclusters -h | grep -q '^15 main' || pg_createcluster 15 main >/dev/null
-pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null
+if ! pg_ctlcluster 15 main status >/dev/null 2>&1; then
+    # a machine restored from a snapshot keeps the socket lock of a server that no longer runs
+    rm -f /var/run/postgresql/.s.PGSQL.5432.lock
+    pg_ctlcluster 15 main start
+fi
 
 psql_admin() { su postgres -c "PGOPTIONS='-c client_min_messages=warning' psql -v ON_ERROR_STOP=1 -q $*"; }
 psql_admin "-c 'DROP DATABASE IF EXISTS ibossprd WITH (FORCE)'"
